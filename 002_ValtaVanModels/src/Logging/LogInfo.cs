@@ -1,0 +1,6 @@
+namespace ValtaVan.Models.Logging;
+
+public class LogInfo
+{
+    public string? Message { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace ValtaVan.Models.Profile;
+
+public class ProfileStatsResponse
+{
+    public int FolowersCount { get; set; }
+    public int FollowingCount { get; set; }
+}

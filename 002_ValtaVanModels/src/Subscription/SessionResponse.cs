@@ -1,0 +1,6 @@
+namespace ValtaVan.Models.Subscription;
+
+public class SessionResponse
+{
+    public string? SessionUrl { get; set; }
+}

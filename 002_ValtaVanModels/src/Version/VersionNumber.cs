@@ -1,0 +1,7 @@
+namespace ValtaVan.Models.Version;
+
+public class VersionNumber
+{
+    public int Major { get; set; }
+    public int Minor { get; set; }
+}

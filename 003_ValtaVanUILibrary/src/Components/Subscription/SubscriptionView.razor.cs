@@ -1,0 +1,20 @@
+using ValtaVan.Models.Authentication;
+using ValtaVan.Models.RecommendationModels;
+using ValtaVan.Models.Shared;
+using ValtaVan.Models.Subscription;
+using ValtaVan.UILibrary.Adapters;
+using ValtaVan.UILibrary.Adapters.Subscription;
+using ValtaVan.UILibrary.Components.HomeFeed;
+using ValtaVan.UILibrary.Services;
+using ValtaVan.UILibrary.Services.Interfaces;
+using Microsoft.AspNetCore.Components;
+
+namespace ValtaVan.UILibrary.Components.Subscription
+{
+    public class SubscriptionView : ComponentBase
+    {
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.JSInterop;
+
+namespace ValtaVan.UILibrary.Models
+{
+    public class ImageInfo
+    {
+        public IJSObjectReference Blob { get; set; }
+        public string BlobUrl { get; set; }
+        public string FileName { get; set; }
+        public ImageInfo()
+        {
+                
+        }
+    }
+}
