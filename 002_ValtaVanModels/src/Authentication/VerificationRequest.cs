@@ -1,0 +1,6 @@
+namespace ValtaVan.Models.Authentication;
+
+public class VerificationRequest
+{
+    public string? Email { get; set; }
+}

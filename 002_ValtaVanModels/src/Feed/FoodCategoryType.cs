@@ -1,0 +1,13 @@
+namespace ValtaVan.Models.Feed;
+
+// The lower-cased name of a member is the name of its recipe tag feed.
+public enum FoodCategoryType
+{
+    All,
+    Breakfast,
+    Lunch,
+    Dinner,
+    Snack,
+    Dessert,
+    Drink,
+}

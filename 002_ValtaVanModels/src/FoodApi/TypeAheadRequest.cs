@@ -1,0 +1,6 @@
+namespace ValtaVan.Models.FoodApi;
+
+public class TypeAheadRequest
+{
+    public string? Query { get; set; }
+}

@@ -1,0 +1,9 @@
+using ValtaVan.Models.FoodApi;
+
+namespace ValtaVan.Models;
+
+public interface IMacroItem
+{
+    string Name { get; }
+    IDictionary<NutrientType, double?> NutrientLookUp { get; }
+}

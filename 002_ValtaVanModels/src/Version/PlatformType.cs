@@ -1,0 +1,7 @@
+namespace ValtaVan.Models.Version;
+
+public enum PlatformType
+{
+    Android,
+    iOS,
+}
