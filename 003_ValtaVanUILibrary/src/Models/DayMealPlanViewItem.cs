@@ -147,7 +147,7 @@ namespace ValtaVan.UILibrary.Models
             foreach(var meal in Meals)
             {
                 var lookUp = meal.NutrientLookUp;
-                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)))
+                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)).Cast<NutrientType>().Distinct())
                 {
                     if (lookUp.TryGetValue(n, out var newValue) && newValue.HasValue)
                     {

@@ -47,7 +47,7 @@ namespace ValtaVan.UILibrary.Models
             foreach (var add in Ingredients)
             {
                 var lookUp = add.NutrientLookUp;
-                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)))
+                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)).Cast<NutrientType>().Distinct())
                 {
                     if(lookUp.TryGetValue(n, out var newValue)&& newValue.HasValue)
                     {
@@ -68,7 +68,7 @@ namespace ValtaVan.UILibrary.Models
             foreach(var r in Recipes)
             {
                 var lookUp = r.Recipe.NutrientLookUp;
-                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)))
+                foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)).Cast<NutrientType>().Distinct())
                 {
                     if(lookUp.TryGetValue(n,out var newValue)&& newValue.HasValue)
                     {

@@ -1,6 +1,5 @@
 using ValtaVan.Models.Hash;
 using ValtaVan.Models.Logging;
-using ValtaVan.Models.Users;
 
 namespace ValtaVan.UILibrary.Models
 {

@@ -142,7 +142,7 @@ public class RecipeViewItem : IMacroItem
         foreach (var foodItem in Foods)
         {
             var foodLookup = foodItem.NutrientLookUp;
-            foreach (NutrientType nutrientType in Enum.GetValues(typeof(NutrientType)))
+            foreach (NutrientType nutrientType in Enum.GetValues(typeof(NutrientType)).Cast<NutrientType>().Distinct())
             {
                 if (foodLookup.TryGetValue(nutrientType, out var nutrientValue))
                 {

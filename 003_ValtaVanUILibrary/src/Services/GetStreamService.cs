@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using ValtaVan.Models.Following;
 using Newtonsoft.Json;
 using ValtaVan.UILibrary.Services.Interfaces;
 using ValtaVan.Models.Profile;

@@ -23,7 +23,6 @@ public class NutrientDailyValue
         {NutrientType.Carbohydrate, 278},
         {NutrientType.Protein, 100},
         {NutrientType.TotalFat, 67},
-        {NutrientType.Fat, null},
     };
 
     public static IDictionary<NutrientType, double> DefaultGoalsLookUp = new Dictionary<NutrientType, double>

@@ -23,6 +23,5 @@ public class NutrientPercentagePrecision
         {NutrientType.Carbohydrate, 0},
         {NutrientType.Protein, 0},
         {NutrientType.TotalFat, 0},
-        {NutrientType.Fat, 0},
     };
 }

@@ -23,6 +23,5 @@ public class NutrientUnitOfMeasure
         {NutrientType.Carbohydrate, "g"},
         {NutrientType.Protein, "g"},
         {NutrientType.TotalFat, "g"},
-        {NutrientType.Fat, "g"},
     };
 }

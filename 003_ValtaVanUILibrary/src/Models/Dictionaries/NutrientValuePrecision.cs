@@ -23,6 +23,5 @@ public static class NutrientValuePrecision
         {NutrientType.Carbohydrate, 1},
         {NutrientType.Protein, 1},
         {NutrientType.TotalFat, 1},
-        {NutrientType.Fat, 1},
     };
 }

@@ -1,0 +1,9 @@
+namespace ValtaVan.UILibrary.Models
+{
+    public enum FoodAddEventType
+    {
+        Add,
+        NewFood = Add,
+        EditFood
+    }
+}

@@ -1,0 +1,6 @@
+namespace ValtaVan.UILibrary.Services.Interfaces;
+
+public interface ICacheItemDatabase
+{
+    Task DeleteAllAsync();
+}
