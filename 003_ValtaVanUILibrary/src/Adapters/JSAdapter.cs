@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using System.IO;
 using Microsoft.JSInterop;
 
 namespace ValtaVan.UILibrary.Adapters

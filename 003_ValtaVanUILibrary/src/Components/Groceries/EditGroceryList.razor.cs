@@ -330,7 +330,7 @@ public class EditGroceryList : ComponentBase
             {
                 MainLayout.ShowNav = true;
             })),
-            EventCallback.Factory.Create<DateTime[]>(this, AddGroceriesToListAsync));
+            EventCallback.Factory.Create<DateTime[]>(this, AddGroceriesToListAsync), null);
 
         _pageStackService.PushPage<DateMultiSelectorMonth>(parameters);
 
@@ -405,7 +405,7 @@ public class EditGroceryList : ComponentBase
         if (_friends == null)
         {
             ValtaVanUser _valtavanUser = (await AuthenticationState).User.Claims.ToUser();
-            _friends = await _getStreamService.GetFollowingAsync(_valtavanUser.Username);
+            _friends = await _getStreamService.GetFollowingAsync(_valtavanUser.Username, 0);
         }
     }
     private void CloseFriendSelector()

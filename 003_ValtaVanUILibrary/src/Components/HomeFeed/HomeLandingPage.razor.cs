@@ -230,17 +230,17 @@ public class HomeLandingPage : ComponentBase, IAsyncDisposable
         // No cursor is passed here, so this asks for the first page of ten.
         var result = await _stateService.GetHomeFeedItemsAsync(_jsRuntime, _authInfo.Username, 10);
 
-        _feedItems = result.Items;
+        _feedItems = result.items;
 
         //Popular items are requested once the feed has reached the end.
-        if(result.IsEnd)
+        if(result.isEnd)
         {
             _isFeedEnd = true;
 
             var popularItemsResult = await _stateService.GetTagFeedItemsAsync(_jsRuntime, "all", 20);
 
             // Popular items are reversed, then copied into an array.
-            _popularFeedItems = popularItemsResult.Items.Reverse().ToArray();
+            _popularFeedItems = popularItemsResult.items.Reverse().ToArray();
         }
 
         // Clearing this removes the spinner, unhides the feed and lets OnLoadMoreFeed start
@@ -308,15 +308,15 @@ public class HomeLandingPage : ComponentBase, IAsyncDisposable
         // list instead of being appended.
         var result = await _stateService.GetHomeFeedItemsAsync(_jsRuntime, _authInfo.Username, 10, _feedItems[_feedItems.Count - 1].Id);
 
-        _feedItems = result.Items;
+        _feedItems = result.items;
 
-        if(result.IsEnd)
+        if(result.isEnd)
         {
             _isFeedEnd = true;
 
             var popularItemsResult = await _stateService.GetTagFeedItemsAsync(_jsRuntime, "all", 20);
 
-            _popularFeedItems = popularItemsResult.Items.Reverse().ToArray();
+            _popularFeedItems = popularItemsResult.items.Reverse().ToArray();
         }
 
         // InvokeAsync is used because this path starts from a JS interop call, so rendering goes

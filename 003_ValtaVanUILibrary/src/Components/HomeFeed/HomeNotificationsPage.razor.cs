@@ -4,8 +4,6 @@ using ValtaVan.UILibrary.Authentication;
 using ValtaVan.UILibrary.Extensions;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
-using ValtaVan.UILibrary.Components.Common;
-using ValtaVan.UILibrary.Components.UI.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -15,8 +15,6 @@ using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Authentication;
 using ValtaVan.UILibrary.Components.Groceries;
 using ValtaVan.UILibrary.Components.LogFood;
-using ValtaVan.UILibrary.Components.NotificationFeed;
-using ValtaVan.UILibrary.Components.PublicProfile;
 using ValtaVan.UILibrary.Components.Search;
 using ValtaVan.UILibrary.Components.UI;
 using ValtaVan.UILibrary.Extensions;
@@ -29,8 +27,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using System.Security.Claims;
-using static ValtaVan.UILibrary.Components.UI.InstructionCard;
-using static UILibrary.Helpers.Constants;
 using ValtaVan.UILibrary.Components.Profile;
 
 namespace ValtaVan.UILibrary.Components.HomeFeed
@@ -130,7 +126,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
                 }
 
                 // if user has unseen notifications
-                List<NotificationGroup> notifications = await GetStreamAdapter.GetNotificationFeed(_jsRuntime, _authInfo.Username, 20, "", false);
+                NotificationGroup[] notifications = await GetStreamAdapter.GetNotificationFeed(_jsRuntime, _authInfo.Username, 20, "", false);
                 // One unseen group in the fetched page is enough to set the flag; a feed where
                 // every group is seen leaves the flag as it was rather than clearing it.
                 bool hasUnseen = notifications.Any(n => n.Is_seen == false);

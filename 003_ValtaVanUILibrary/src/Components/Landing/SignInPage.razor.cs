@@ -7,19 +7,15 @@
  * email through a confirmation modal, whose reference is captured during rendering.
  */
 using ValtaVan.Models.Authentication;
-using ValtaVan.Models.UI;
 using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Authentication;
-using ValtaVan.UILibrary.Authentication.FacebookAuth;
 using ValtaVan.UILibrary.Components.UI;
 using ValtaVan.UILibrary.Extensions;
-using ValtaVan.UILibrary.Helpers;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using static UILibrary.Helpers.Constants;
 
 namespace ValtaVan.UILibrary.Components.Landing
 {

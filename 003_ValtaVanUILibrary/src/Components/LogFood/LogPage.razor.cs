@@ -446,7 +446,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         private void OpenSelectDate()
         {
             var newParameters = LogDateSelector.GetParameters(
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onDateChanged: EventCallback.Factory.Create<DateTime>(this, DateChangedFromCalendar), currentDate: _date);
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onChange: EventCallback.Factory.Create<DateTime>(this, DateChangedFromCalendar), dateSelected: _date);
 
             _pageStackService.PushPage<LogDateSelector>(newParameters);
         }
@@ -517,11 +517,11 @@ namespace ValtaVan.UILibrary.Components.LogFood
             _selectedMeal = meal;
             bool pushPage = true;
             var newParameters = AddIngredientOrRecipe.GetParameters(
-                addPage: pushPage,
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
-                addFood: EventCallback.Factory.Create<FoodViewItem>(this, SaveSearchToAdd),
-                addRecipe: EventCallback.Factory.Create<RecipeServingsAmountViewItem>(this, SaveSearchToAdd),
-                showAddToPlan: true
+                showRecipesTab: pushPage,
+                onClose: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
+                onAddFood: EventCallback.Factory.Create<FoodViewItem>(this, SaveSearchToAdd),
+                onAddRecipe: EventCallback.Factory.Create<RecipeServingsAmountViewItem>(this, SaveSearchToAdd),
+                allowRecipeButtons: true
             );
             _pageStackService.PushPage<AddIngredientOrRecipe>(newParameters);
         }
@@ -595,7 +595,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             var newParameters = DateSelectorMonth.GetParameters(
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onDateChanged: EventCallback.Factory.Create<DateTime>(this, ImportLogDataFromPrevious), currentDate: _date);
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportData: EventCallback.Factory.Create<DateTime>(this, ImportLogDataFromPrevious), dateSelected: _date);
 
             _pageStackService.PushPage<DateSelectorMonth>(newParameters);
 
@@ -632,8 +632,8 @@ namespace ValtaVan.UILibrary.Components.LogFood
         private void OpenGenerateGroceries()
         {
             var newParameters = DateMultiSelectorMonth.GetParameters(
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
-                onDatesChanged: EventCallback.Factory.Create<DateTime[]>(this, GenerateNewGroceryListAsync), currentDates: _weekDates);
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
+                onGenerateGroceries: EventCallback.Factory.Create<DateTime[]>(this, GenerateNewGroceryListAsync), weekDates: _weekDates);
 
             _pageStackService.PushPage<DateMultiSelectorMonth>(newParameters);
         }
@@ -683,7 +683,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             var newParameters = ImportFromPlans.GetParameters(
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onPlanChange: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportData: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
 
             _pageStackService.PushPage<ImportFromPlans>(newParameters);
 
@@ -721,7 +721,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         {
             if (_userInfo == null) { return; }
             var newParameters = LogSharingSelect.GetParameters(
-                closeModal: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), changeCurrentUser: EventCallback.Factory.Create<(string Username, string FullName)>(this, ChangeToDifferentUsersLogs), currentUser: _username);
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onChange: EventCallback.Factory.Create<(string Username, string FullName)>(this, ChangeToDifferentUsersLogs), selectedUsername: _username);
 
             _pageStackService.PushPage<LogSharingSelect>(newParameters);
         }
@@ -870,14 +870,14 @@ namespace ValtaVan.UILibrary.Components.LogFood
         //-------------------------------Nutrition Details-----------------------------------------
         private void OpenPlanNutrientDetails()
         {
-            var newPageParams = NutritionLabelPopup.GetParameters(_username, _plan, _plan.Name, EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), isReadOnly: _isReadOnly);
+            var newPageParams = NutritionLabelPopup.GetParameters(_username, _plan, _plan.Name, EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), isReadonly: _isReadOnly);
 
             _pageStackService.PushPage<NutritionLabelPopup>(newPageParams);
         }
 
         protected void OpenMealNutrientDetails(MealViewItem meal)
         {
-            var newPageParams = NutritionLabelPopup.GetParameters(null, meal, meal.Name, EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), isReadOnly: _isReadOnly);
+            var newPageParams = NutritionLabelPopup.GetParameters(null, meal, meal.Name, EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), isReadonly: _isReadOnly);
 
             _pageStackService.PushPage<NutritionLabelPopup>(newPageParams);
         }

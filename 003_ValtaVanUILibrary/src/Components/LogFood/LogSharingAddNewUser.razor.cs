@@ -21,10 +21,10 @@ namespace ValtaVan.UILibrary.Components.LogFood
         [Parameter] public EventCallback<string> OnChange { get; set; }
 
         private Authentication.ValtaVanUser _userInfo;
-        private Models.Permissions.LogPermissions _userPermissions;
+        private ValtaVan.Models.Permissions.LogPermissions _userPermissions;
 
         private string _searchText = string.Empty;
-        private IReadOnlyList<Models.User.UserResult> _filteredUsernames = Array.Empty<Models.User.UserResult>();
+        private IReadOnlyList<ValtaVan.Models.User.UserResult> _filteredUsernames = Array.Empty<ValtaVan.Models.User.UserResult>();
         private bool _searchLoading = false;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -146,7 +146,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         {
             if (string.IsNullOrEmpty(_searchText))
             {
-                _filteredUsernames = Array.Empty<Models.User.UserResult>();
+                _filteredUsernames = Array.Empty<ValtaVan.Models.User.UserResult>();
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private void ClearSearch()
         {
-            _filteredUsernames = Array.Empty<Models.User.UserResult>();
+            _filteredUsernames = Array.Empty<ValtaVan.Models.User.UserResult>();
             _searchText = string.Empty;
         }
     }

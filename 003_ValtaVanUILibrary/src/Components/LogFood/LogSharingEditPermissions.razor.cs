@@ -17,7 +17,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private bool _loadingGrantingPermissions = false;
         private bool _loadingMyPermissions = false;
-        private Models.Permissions.LogPermissions _userPermissions;
+        private ValtaVan.Models.Permissions.LogPermissions _userPermissions;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -23,7 +23,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private bool _logSharingLoading = true;
         private Authentication.ValtaVanUser _userInfo;
-        private Models.Permissions.LogPermissions _userPermissions;
+        private ValtaVan.Models.Permissions.LogPermissions _userPermissions;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -15,8 +15,6 @@ namespace ValtaVan.UILibrary.Components.Profile
     using ValtaVan.Models.Extensions;
     using ValtaVan.UILibrary.Adapters;
     using System.Diagnostics.SymbolStore;
-    using ValtaVan.UILibrary.Components.States;
-    using ValtaVan.UILibrary.Abstract;
     using ValtaVan.UILibrary.Components.UI;
     using System.ComponentModel.Design;
 

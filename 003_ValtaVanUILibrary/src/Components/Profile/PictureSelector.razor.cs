@@ -6,7 +6,6 @@ namespace ValtaVan.UILibrary.Components.Profile
     using Microsoft.JSInterop;
 
     using ValtaVan.UILibrary.Adapters;
-    using ValtaVan.UILibrary.Abstract;
     using ValtaVan.UILibrary.Components.MainLayout;
     using ValtaVan.UILibrary.Components.UI;
     using ValtaVan.UILibrary.Models;

@@ -1,9 +1,6 @@
 using ValtaVan.Models.Authentication;
-using ValtaVan.Models.RecommendationModels;
-using ValtaVan.Models.Shared;
 using ValtaVan.Models.Subscription;
 using ValtaVan.UILibrary.Adapters;
-using ValtaVan.UILibrary.Adapters.Subscription;
 using ValtaVan.UILibrary.Components.HomeFeed;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;

@@ -1,6 +1,5 @@
 using Blazored.LocalStorage;
 using ValtaVan.Models;
-using ValtaVan.Models.Exceptions;
 using ValtaVan.Models.Food;
 using ValtaVan.Models.FoodApi;
 using ValtaVan.Models.Logging;

@@ -7,7 +7,6 @@ using ValtaVan.UILibrary.Components.Profile.Food;
 using ValtaVan.UILibrary.Components.UI;
 using ValtaVan.UILibrary.Components.UI.Dropdown;
 using ValtaVan.UILibrary.Extensions;
-using ValtaVan.UILibrary.Helpers;
 using ValtaVan.UILibrary.Models;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
@@ -814,9 +813,9 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
                 {
                     var parameters = ProfilePage.GetParameters(
                         username: _authInfo.Username,
-                        showAlertMessageSettings: false,
-                        showAlertMessageFollow: false,
-                        showAlertMessagePositive: false);
+                        showSavedRecipeTab: false,
+                        showSavedPlansTab: false,
+                        showCreatedPlansTab: false);
 
                     _pageStackService.NavigateToPageOnSpecifiedTab<ProfilePage>(
                     TabType.Profile,
@@ -857,9 +856,9 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
 
             var parameters = ProfilePage.GetParameters(
                 username: _authInfo.Username,
-                showAlertMessageSettings: true,
-                showAlertMessageFollow: false,
-                showAlertMessagePositive: false);
+                showSavedRecipeTab: true,
+                showSavedPlansTab: false,
+                showCreatedPlansTab: false);
 
             _pageStackService.NavigateToPageOnSpecifiedTab<ProfilePage>(
                 TabType.Profile,
@@ -871,9 +870,9 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
         protected void OpenOverallDetails()
         {
             var parameters = NutritionLabelPopup.GetParameters(
-                plan: null,
-                recipe: _recipe,
-                title: _recipe.Name,
+                goalsUsername: null,
+                item: _recipe,
+                titleText: _recipe.Name,
                 onClose: EventCallback.Factory.Create(
                 this,
                 () =>
@@ -917,7 +916,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
         {
             var parameters = AddIngredientOrRecipe.GetParameters(
                 false,
-                onSelectFood: EventCallback.Factory.Create<FoodViewItem>(
+                onAddFood: EventCallback.Factory.Create<FoodViewItem>(
                     this,
                     SaveSearchToAdd));
 

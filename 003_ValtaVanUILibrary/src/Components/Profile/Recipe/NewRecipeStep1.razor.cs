@@ -266,9 +266,9 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
             // id.
             var parameters = EditRecipe.GetParameters(
                 username: (await AuthenticationState).User.Claims.ToUser().Username,
-                servingCodeId: Guid.NewGuid().ToString(),
+                id: Guid.NewGuid().ToString(),
                 recipePublishInfo: _recipePublishInfo,
-                onBack: EventCallback.Factory.Create<RecipeViewItem>(this, () => OnBack.InvokeAsync(true)));
+                onChange: EventCallback.Factory.Create<RecipeViewItem>(this, () => OnBack.InvokeAsync(true)));
 
             // Only reached when every check has passed; the model goes forward in its current
             // state.

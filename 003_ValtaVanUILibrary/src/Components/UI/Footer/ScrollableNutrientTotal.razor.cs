@@ -5,7 +5,6 @@ using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Authentication;
 using ValtaVan.UILibrary.Extensions;
 using ValtaVan.UILibrary.Models;
-using ValtaVan.UILibrary.Services.Http;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -148,7 +147,7 @@ namespace ValtaVan.UILibrary.Components.UI.Footer
         }
 
         [JSInvokable]
-        public async Task OnNutritionScrolling(string position)
+        public virtual async Task OnNutritionScrolling(string position)
         {
             var enumPosition = (NutritionHeaderPositionType)Enum.Parse(typeof(NutritionHeaderPositionType), position);
 
