@@ -49,6 +49,7 @@ app.UseAuthorization();
 
 var api = app.MapGroup("api").RequireAuthorization();
 IdentityEndpoints.Map(app, api);
+SyncEndpoints.Map(api, app.Configuration);
 
 app.Run();
 
