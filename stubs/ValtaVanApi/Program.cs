@@ -50,6 +50,7 @@ app.UseAuthorization();
 var api = app.MapGroup("api").RequireAuthorization();
 IdentityEndpoints.Map(app, api);
 SyncEndpoints.Map(api, app.Configuration);
+SocialEndpoints.Map(api);
 
 app.Run();
 
