@@ -51,6 +51,7 @@ var api = app.MapGroup("api").RequireAuthorization();
 IdentityEndpoints.Map(app, api);
 SyncEndpoints.Map(api, app.Configuration);
 SocialEndpoints.Map(api);
+FoodEndpoints.Map(app, api);
 
 app.Run();
 
