@@ -73,6 +73,7 @@ FirebaseAuthConfig firebaseAuthConfig = new FirebaseAuthConfig
         builder.Services.AddScoped<CustomStateProvider>();
         builder.Services.AddScoped<AuthenticationStateProvider>(s => s.GetRequiredService<CustomStateProvider>());
         builder.Services.AddUILibrary(config["ApiUrl"]);
+        ValtaVan.Models.Extensions.StringExtensions.ImageStoreUrl = config["ImageStoreUrl"] ?? ValtaVan.Models.Extensions.StringExtensions.ImageStoreUrl;
         builder.Services.AddTransient<IValtaVanService, MobileValtaVanService>();
 
         builder.Services.AddSingleton<ILocalTimestampService, LocalTimestampService>();

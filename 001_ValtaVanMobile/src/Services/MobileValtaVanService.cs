@@ -19,7 +19,6 @@ using Newtonsoft.Json;
 using System.Globalization;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 using ValtaVan.Models.Plan;
-using ValtaVan.UILibrary.Utilities;
 using ValtaVan.Models.Feed;
 using ValtaVan.Models.SavedRecipe;
 using ValtaVan.Models.SavedPlan;

@@ -1,0 +1,17 @@
+using Microsoft.Maui.Hosting;
+using PhoneEssentials;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ValtaVan.Tests;
+
+// The phone under the tests: each app gets empty app data, as after a fresh install.
+public static class TestPhone
+{
+    public static MauiApp CreateMauiApp()
+    {
+        Phone.Install(Path.Combine(Path.GetTempPath(), $"valtavan-tests-{Guid.NewGuid():N}"));
+        return ValtaVan.Mobile.MauiProgram.CreateMauiApp();
+    }
+}
