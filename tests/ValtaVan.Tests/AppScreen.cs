@@ -1,0 +1,50 @@
+using Bunit;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
+using ValtaVan.Mobile;
+
+namespace ValtaVan.Tests;
+
+// The app's screen as the phone shows it: RouterMobile rendered over the services that MauiProgram
+// joins, with the API stand-in behind them. The browser's JS functions answer as set up here.
+public sealed class AppScreen : IDisposable
+{
+    public MauiApp MauiApp { get; }
+    public IServiceProvider Services => _scope.ServiceProvider;
+    private readonly IServiceScope _scope;
+    public BunitContext Context { get; } = new BunitContext();
+    public IRenderedComponent<RouterMobile> Router { get; private set; }
+    public NavigationManager Navigation => Context.Services.GetRequiredService<NavigationManager>();
+
+    public AppScreen()
+    {
+        TestApi.EnsureStarted();
+        MauiApp = TestPhone.CreateMauiApp();
+        _scope = MauiApp.Services.CreateScope();
+        Context.JSInterop.Mode = JSRuntimeMode.Loose;
+        Context.JSInterop.Setup<string>(i => i.Identifier.StartsWith("getActivitiesFrom")).SetResult("[]");
+        Context.Services.AddTransient(_ => Get<HttpClient>());
+        Context.Services.AddSingleton(_ => Get<AuthenticationStateProvider>());
+        Context.Services.AddSingleton(_ => Get<IAuthorizationService>());
+        Context.Services.AddSingleton(_ => Get<IAuthorizationPolicyProvider>());
+        Context.Services.AddFallbackServiceProvider(Services);
+    }
+
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    public IRenderedComponent<RouterMobile> Start()
+    {
+        Router = Context.Render<RouterMobile>();
+        return Router;
+    }
+
+    public void Dispose()
+    {
+        Context.Dispose();
+        _scope.Dispose();
+        MauiApp.Dispose();
+    }
+}
