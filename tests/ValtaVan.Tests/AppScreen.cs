@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using ValtaVan.Mobile;
+using Xunit;
 
 namespace ValtaVan.Tests;
 
@@ -19,10 +20,10 @@ public sealed class AppScreen : IDisposable
     public IRenderedComponent<RouterMobile> Router { get; private set; }
     public NavigationManager Navigation => Context.Services.GetRequiredService<NavigationManager>();
 
-    public AppScreen()
+    public AppScreen(string appDataDirectory = null)
     {
         TestApi.EnsureStarted();
-        MauiApp = TestPhone.CreateMauiApp();
+        MauiApp = TestPhone.CreateMauiApp(appDataDirectory);
         _scope = MauiApp.Services.CreateScope();
         Context.JSInterop.Mode = JSRuntimeMode.Loose;
         Context.JSInterop.Setup<string>(i => i.Identifier.StartsWith("getActivitiesFrom")).SetResult("[]");
@@ -38,6 +39,18 @@ public sealed class AppScreen : IDisposable
     public IRenderedComponent<RouterMobile> Start()
     {
         Router = Context.Render<RouterMobile>();
+        return Router;
+    }
+
+    // Signs in on the sign-in page as a person would and waits for the Home tab.
+    public async Task<IRenderedComponent<RouterMobile>> StartSignedInAsync((string Username, string Email, string Password) user)
+    {
+        Start();
+        Router.WaitForAssertion(() => Router.Find("#emailInput"));
+        await Router.Find("#emailInput").InputAsync(new ChangeEventArgs { Value = user.Email });
+        await Router.Find("#passwordInput").InputAsync(new ChangeEventArgs { Value = user.Password });
+        await Router.Find("button.sign-in").ClickAsync(new());
+        Router.WaitForAssertion(() => Assert.NotEmpty(Router.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
         return Router;
     }
 

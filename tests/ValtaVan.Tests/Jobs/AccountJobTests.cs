@@ -21,17 +21,16 @@ public class AccountJobTests
     public async Task A_verified_user_signs_in_lands_on_home_and_stays_signed_in_after_a_restart()
     {
         var user = await TestApi.CreateVerifiedUserAsync();
-        using (var screen = new AppScreen())
+        var phoneData = TestPhone.NewAppDataDirectory();
+        using (var screen = new AppScreen(phoneData))
         {
-            var router = screen.Start();
-            router.WaitForAssertion(() => router.Find("#emailInput"));
-
-            router.Find("#emailInput").Input(user.Email);
-            router.Find("#passwordInput").Input(user.Password);
-            router.Find("button.sign-in").Click();
-
-            router.WaitForAssertion(() => Assert.NotEmpty(router.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
+            var router = await screen.StartSignedInAsync(user);
             Assert.DoesNotContain("signin", screen.Navigation.Uri);
         }
+
+        using var restarted = new AppScreen(phoneData);
+        var home = restarted.Start();
+        home.WaitForAssertion(() => Assert.NotEmpty(home.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("signin", restarted.Navigation.Uri);
     }
 }
