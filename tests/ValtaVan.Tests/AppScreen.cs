@@ -14,6 +14,7 @@ namespace ValtaVan.Tests;
 public sealed class AppScreen : IDisposable
 {
     public MauiApp MauiApp { get; }
+    public App App { get; }
     public IServiceProvider Services => _scope.ServiceProvider;
     private readonly IServiceScope _scope;
     public BunitContext Context { get; } = new BunitContext();
@@ -25,6 +26,7 @@ public sealed class AppScreen : IDisposable
         TestApi.EnsureStarted();
         MauiApp = TestPhone.CreateMauiApp(appDataDirectory);
         _scope = MauiApp.Services.CreateScope();
+        App = (App)MauiApp.Services.GetRequiredService<Microsoft.Maui.IApplication>();
         Context.JSInterop.Mode = JSRuntimeMode.Loose;
         Context.JSInterop.Setup<string>(i => i.Identifier.StartsWith("getActivitiesFrom")).SetResult("[]");
         Context.Services.AddTransient(_ => Get<HttpClient>());

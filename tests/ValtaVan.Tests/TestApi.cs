@@ -79,11 +79,12 @@ public static class TestApi
         throw new InvalidOperationException($"No {kind} link for {email}.");
     }
 
-    public static bool Printed(string text)
+    // How many lines of the API stand-in's console hold the text.
+    public static int Printed(string text)
     {
         lock (Output)
         {
-            return Output.Any(l => l.Contains(text));
+            return Output.Count(l => l.Contains(text));
         }
     }
 
