@@ -14,9 +14,17 @@ public class AccountJobTests
     private static IElement Top(IRenderedComponent<RouterMobile> router) =>
         router.FindAll(".popup-wrapper:not([hidden])").Last();
 
-    private static void Next(IRenderedComponent<RouterMobile> router) => Top(router).QuerySelector(".next-button")!.Click();
+    private static void Next(IRenderedComponent<RouterMobile> router)
+    {
+        router.WaitForAssertion(() => Assert.NotNull(Top(router).QuerySelector(".next-button")));
+        Top(router).QuerySelector(".next-button")!.Click();
+    }
 
     private static void Input(IRenderedComponent<RouterMobile> router, string id, string value) => router.Find(id).Input(value);
+
+    // A button of the dialog that is open (closed dialogs of other pages stay in the DOM).
+    private static void ClickInOpenDialog(IRenderedComponent<RouterMobile> router, string text) =>
+        router.FindAll(".modal-backdrop[style*='display: block'] button").First(b => b.TextContent == text).Click();
 
     [Fact]
     public void Signed_out_the_app_opens_on_the_sign_in_page_without_the_tab_bar()
@@ -103,7 +111,7 @@ public class AccountJobTests
         Input(router, "#passwordInput", "secret123");
         router.Find("button.sign-in").Click();
         router.WaitForAssertion(() => Assert.Contains("has not been verified yet", router.Markup));
-        router.FindAll("button").First(b => b.TextContent == "Resend").Click();
+        ClickInOpenDialog(router, "Resend");
 
         await WaitUntilAsync(() => Task.FromResult(TestApi.Printed($"Verification link for {email}") == 2));
         Assert.DoesNotContain(".nav-footer", router.Markup);
@@ -177,14 +185,19 @@ public class AccountJobTests
         var router = await OpenSettingsAsync(screen, user);
 
         router.Find(".advanced-button").Click();
-        router.Find(".container__delete-button").Click();
-        router.FindAll("button").First(b => b.TextContent == "Delete").Click();
+        router.WaitForElement(".container__delete-button").Click();
+        router.WaitForElement(".modal-backdrop[style*='display: block'] button");
+        ClickInOpenDialog(router, "Delete");
+        router.WaitForAssertion(() => Assert.EndsWith("/signin", screen.Navigation.Uri), TimeSpan.FromSeconds(10));
 
-        router.WaitForAssertion(() => router.Find("#emailInput"), TimeSpan.FromSeconds(10));
-        Input(router, "#emailInput", user.Email);
-        Input(router, "#passwordInput", user.Password);
-        router.Find("button.sign-in").Click();
-        router.WaitForAssertion(() => Assert.Equal("No user with a matching email address is registered.", router.Find(".error-message").TextContent));
+        // Requests still on their way when the account went are refused, so the page reloads to sign-in.
+        using var reloaded = new AppScreen();
+        var signIn = reloaded.Start();
+        signIn.WaitForAssertion(() => signIn.Find("#emailInput"));
+        Input(signIn, "#emailInput", user.Email);
+        Input(signIn, "#passwordInput", user.Password);
+        signIn.Find("button.sign-in").Click();
+        signIn.WaitForAssertion(() => Assert.Equal("No user with a matching email address is registered.", signIn.Find(".error-message").TextContent));
     }
 
     [Fact]
@@ -239,7 +252,7 @@ public class AccountJobTests
 
         router.WaitForAssertion(() => Assert.Contains("Opps, looks like something went wrong.", router.Markup), TimeSpan.FromSeconds(10));
         Assert.Equal(1, TestApi.Printed("feed broke"));
-        router.FindAll("button").First(b => b.TextContent == "Okay").Click();
+        ClickInOpenDialog(router, "Okay");
         router.WaitForAssertion(() => Assert.NotSame(webView, page.WebView));
     }
 

@@ -55,6 +55,7 @@ namespace ValtaVan.UILibrary.Components.UI
         internal void Open()
         {
             _isVisable = true;
+            StateHasChanged();
         }
 
         internal void Close()
