@@ -74,7 +74,7 @@ public class UserData
 // An activity of a GetStream feed ("user:<name>" or "tag:<tag>").
 public class FeedActivity
 {
-    public string Id { get; } = Guid.NewGuid().ToString();
+    public string Id { get; } = Store.NextId();
     public required string Actor { get; init; }
     public required string Verb { get; init; }
     public required string Object { get; set; }
@@ -89,7 +89,7 @@ public class FeedActivity
 // An entry of a user's GetStream notification feed.
 public class Notification
 {
-    public string Id { get; } = Guid.NewGuid().ToString();
+    public string Id { get; } = Store.NextId();
     public required string Verb { get; init; }
     public required string Actor { get; init; }
     public required string Object { get; init; }
@@ -100,6 +100,8 @@ public class Notification
 
 public class Store
 {
+    private static long _sequence;
+
     public Dictionary<string, Account> Accounts { get; } = new();
     public Dictionary<string, string> RefreshTokens { get; } = new();
     public Dictionary<string, UserResult> Directory { get; } = new();
@@ -110,6 +112,15 @@ public class Store
     public Dictionary<string, byte[]> Images { get; } = new();
     public Dictionary<string, List<FeedActivity>> Feeds { get; } = new();
     public Dictionary<string, List<Notification>> Notifications { get; } = new();
+
+    // Raised, with the store locked, for each new notification: (recipient, notification).
+    public event Action<string, Notification>? Notified;
+
+    // Ids sort in the order they were made, as the feed service's time-based ids do: paging compares them.
+    public static string NextId()
+    {
+        return $"{DateTime.UtcNow.Ticks:x16}-{Interlocked.Increment(ref _sequence):x8}";
+    }
 
     // Runs an action on the signed-in user's data while the store is locked.
     public IResult Use(System.Security.Claims.ClaimsPrincipal user, Func<UserData, IResult> action)
@@ -164,7 +175,17 @@ public class Store
             Notifications[username] = list = new List<Notification>();
         }
 
-        list.Add(new Notification { Verb = verb, Actor = actor, Object = actor, ForeignId = foreignId });
+        var notification = new Notification { Verb = verb, Actor = actor, Object = actor, ForeignId = foreignId };
+        list.Add(notification);
+        Notified?.Invoke(username, notification);
+    }
+
+    // The timeline follows the user feeds of those one follows: it holds their activities, the ones published
+    // while following and, as a follow copies a feed's activities, the ones from before; unfollowing removes them.
+    public IEnumerable<FeedActivity> Timeline(string username)
+    {
+        return Follows.Where(f => f.Follower == username)
+            .SelectMany(f => Feeds.GetValueOrDefault("user:" + f.Followed) ?? []);
     }
 
     // A published recipe goes to its author's feed and to one tag feed per diet, category and pair of both.
