@@ -42,8 +42,14 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
         };
     });
 builder.Services.AddAuthorization();
+builder.Services.AddSingleton<FeedService>();
+// The app's page calls the feed service from its own origin; only pages on this machine may.
+builder.Services.AddCors(options => options.AddPolicy(FeedService.CorsPolicy, policy => policy
+    .SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri) && uri.IsLoopback)
+    .AllowAnyHeader().AllowAnyMethod().AllowCredentials()));
 
 var app = builder.Build();
+app.UseCors();
 app.UseAuthentication();
 app.UseAuthorization();
 
@@ -52,6 +58,7 @@ IdentityEndpoints.Map(app, api);
 SyncEndpoints.Map(api, app.Configuration);
 SocialEndpoints.Map(api);
 FoodEndpoints.Map(app, api);
+FeedEndpoints.Map(app);
 
 app.Run();
 
