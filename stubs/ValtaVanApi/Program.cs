@@ -43,6 +43,7 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
     });
 builder.Services.AddAuthorization();
 builder.Services.AddSingleton<FeedService>();
+builder.Services.AddSingleton<FayeHub>();
 // The app's page calls the feed service from its own origin; only pages on this machine may.
 builder.Services.AddCors(options => options.AddPolicy(FeedService.CorsPolicy, policy => policy
     .SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri) && uri.IsLoopback)
@@ -59,6 +60,8 @@ SyncEndpoints.Map(api, app.Configuration);
 SocialEndpoints.Map(api);
 FoodEndpoints.Map(app, api);
 FeedEndpoints.Map(app);
+FayeEndpoints.Map(app);
+app.Services.GetRequiredService<FayeHub>();
 
 app.Run();
 
