@@ -53,10 +53,11 @@ public class TokenIssuer
 
 public static partial class IdentityEndpoints
 {
-    private const string UsernameRule = "A username has 3 to 30 letters, digits, '.', '_' or '-'.";
+    // A username is also the id of the user's feeds, which the feed client allows only letters, digits, '_' and '-'.
+    private const string UsernameRule = "A username has 3 to 30 letters, digits, '_' or '-'.";
     private const string NoSuchEmail = "No user with a matching email address is registered.";
 
-    [GeneratedRegex("^[a-z0-9._-]{3,30}$")]
+    [GeneratedRegex("^[a-z0-9_-]{3,30}$")]
     private static partial Regex UsernamePattern();
 
     private record SignInRequest(string? Email, string? Password);
