@@ -42,8 +42,15 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
         };
     });
 builder.Services.AddAuthorization();
+builder.Services.AddSingleton<FeedService>();
+builder.Services.AddSingleton<FayeHub>();
+// The app's page calls the feed service from its own origin; only pages on this machine may.
+builder.Services.AddCors(options => options.AddPolicy(FeedService.CorsPolicy, policy => policy
+    .SetIsOriginAllowed(origin => Uri.TryCreate(origin, UriKind.Absolute, out var uri) && uri.IsLoopback)
+    .AllowAnyHeader().AllowAnyMethod().AllowCredentials()));
 
 var app = builder.Build();
+app.UseCors();
 app.UseAuthentication();
 app.UseAuthorization();
 
@@ -52,6 +59,9 @@ IdentityEndpoints.Map(app, api);
 SyncEndpoints.Map(api, app.Configuration);
 SocialEndpoints.Map(api);
 FoodEndpoints.Map(app, api);
+FeedEndpoints.Map(app);
+FayeEndpoints.Map(app);
+app.Services.GetRequiredService<FayeHub>();
 
 app.Run();
 
