@@ -487,8 +487,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         private async Task CopyMealFromYesterday(MealViewItem myMeal, MealViewItem yesterdaysMeal)
         {
             _mauiMessenger.ClickEffect();
-            myMeal.Ingredients = yesterdaysMeal.Ingredients;
-            myMeal.Recipes = yesterdaysMeal.Recipes;
+            AddNewDataToMeal(myMeal, yesterdaysMeal);
             _nutrientLookup = _plan.NutrientLookUp;
             await _foodLoggerService.SaveDayLogInfo(_date, _plan);
         }
@@ -619,7 +618,9 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 else
                 {
                     var meals = _plan.Meals.ToList();
-                    meals.Add(meal);
+                    var newMeal = new MealViewItem { Name = meal.Name };
+                    AddNewDataToMeal(newMeal, meal);
+                    meals.Add(newMeal);
                     _plan.Meals = meals;
                 }
             }
