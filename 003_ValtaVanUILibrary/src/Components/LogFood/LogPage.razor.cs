@@ -359,6 +359,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
             var authState = await AuthenticationState!;
             _userInfo = authState.User.Claims.ToUser();
             _username = _foodLoggerService.GetUsername();
+            _fullName = _daySelectionService.FullNameSelected;
             if(_username == null)
             {
                 _username = _userInfo.Username!;
