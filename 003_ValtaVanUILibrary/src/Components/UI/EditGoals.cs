@@ -41,6 +41,7 @@ public class EditGoals : ComponentBase
     [Inject] private IEventAggregator _eventAggregator { get; set; }
 
     private bool _isLoading = true;
+    private bool _inputsAreSet;
     private NutrientType[] _goalsToSet = new NutrientType[]
         {
             NutrientType.FAT,
@@ -188,8 +189,9 @@ public class EditGoals : ComponentBase
 
     protected override void OnAfterRender(bool firstRender)
     {
-        if (firstRender)
+        if (!_isLoading && !_inputsAreSet)
         {
+            _inputsAreSet = true;
             foreach (var keyValuePair in _inputRefs)
             {
                 keyValuePair.Value.SetInput(_nutrientLookUpRequest[keyValuePair.Key]);
