@@ -303,6 +303,19 @@ public class LogJobTests
         Wait(router, () => Assert.Contains("Fe:", router.Find(".macro-row__macros").TextContent));
     }
 
+    // Rows of Edit Goals: fat, carbs, protein, vitamin D, sodium, added sugars, fiber, ...
+    private static IElement GoalInput(IRenderedComponent<RouterMobile> router, int row)
+        => Visible(router).QuerySelectorAll(".edit-goals-body__row input")[row];
+
+    // A logged food, the nutrition header's label, then the pencil of its goal progress.
+    private static async Task OpenEditGoalsAsync(IRenderedComponent<RouterMobile> router)
+    {
+        await AddFoodAsync(router, 0, "egg");
+        router.Find(".nutrition-header").Click();
+        Wait(router, () => Visible(router, ".goals-preview__title-icon").Click());
+        Wait(router, () => Assert.NotNull(GoalInput(router, 2).GetAttribute("value")));
+    }
+
     [Fact]
     public async Task Edit_goals_saves_new_goals_that_the_label_and_another_phone_show()
     {
@@ -310,17 +323,14 @@ public class LogJobTests
         var (screen, router) = await OpenLogTabAsync(user);
         using (screen)
         {
-            await AddFoodAsync(router, 0, "egg");
-            router.Find(".nutrition-header").Click();
-            Wait(router, () => Visible(router, ".goals-preview__title-icon").Click());
-            Wait(router, () => Assert.Equal("100", Visible(router).QuerySelectorAll(".edit-goals-body__row input")[2].GetAttribute("value")));
-            var protein = Visible(router).QuerySelectorAll(".edit-goals-body__row input")[2];
-            protein.Input("150");
-            protein.KeyUp("0");
+            await OpenEditGoalsAsync(router);
+            Assert.Equal("100", GoalInput(router, 2).GetAttribute("value"));
+            GoalInput(router, 2).Input("150");
+            GoalInput(router, 2).KeyUp("0");
             await Visible(router, ".header__save").ClickAsync(new());
             Wait(router, () => Assert.Contains("/150 g", Visible(router).TextContent));
             Visible(router, ".goals-preview__title-icon").Click();
-            Wait(router, () => Assert.Equal("150", Visible(router).QuerySelectorAll(".edit-goals-body__row input")[2].GetAttribute("value")));
+            Wait(router, () => Assert.Equal("150", GoalInput(router, 2).GetAttribute("value")));
         }
 
         (screen, router) = await OpenLogTabAsync(user);
@@ -329,6 +339,24 @@ public class LogJobTests
             var goals = await screen.Get<ILogGoalService>().GetLogGoals(user.Username);
             Assert.Equal(150, goals.LookUp[ValtaVan.Models.FoodApi.NutrientType.Protein]);
         }
+    }
+
+    [Theory]
+    [InlineData(6, "300", "Fiber cannot be greater than carbs.")]
+    [InlineData(5, "300", "Add sugars cannot be greater than carbs.")]
+    [InlineData(4, "123456", "No values can be more than 5 digits")]
+    public async Task Edit_goals_refuses_goals_that_do_not_add_up(int row, string value, string message)
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user);
+        using var _ = screen;
+        await OpenEditGoalsAsync(router);
+        GoalInput(router, row).Input(value);
+        GoalInput(router, row).KeyUp("0");
+        await Visible(router, ".header__save").ClickAsync(new());
+
+        Wait(router, () => Assert.Equal(message, Visible(router, ".goals-error").TextContent));
+        Assert.Equal(100, (await screen.Get<IValtaVanService>().GetLogGoalsAsync())!.LookUp[ValtaVan.Models.FoodApi.NutrientType.Protein]);
     }
 
     [Fact]
@@ -373,6 +401,11 @@ public class LogJobTests
 
             router.FindAll(".nav-footer-item")[2].Click();
             Wait(router, () => Assert.Contains("friend tester", router.Find(".readonly-user-message").TextContent));
+
+            router.FindAll(".log-header__top-button").Last().Click();
+            Wait(router, () => Visible(router, ".log-permissions__share-button").Click());
+            Wait(router, () => Visible(router).QuerySelectorAll(".log-permission__user .fa-circle-minus").Last().ParentElement!.Click());
+            Wait(router, () => Assert.Contains("No one has shared their logs with you yet", Visible(router).TextContent));
         }
     }
 
