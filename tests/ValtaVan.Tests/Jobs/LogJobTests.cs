@@ -98,6 +98,19 @@ public class LogJobTests
         Wait(router, () => Assert.Contains(friend, Visible(router, ".log-permissions__section").TextContent));
     }
 
+    // Rows of Edit Goals: fat, carbs, protein, vitamin D, sodium, added sugars, fiber, ...
+    private static IElement GoalInput(IRenderedComponent<RouterMobile> router, int row)
+        => Visible(router).QuerySelectorAll(".edit-goals-body__row input")[row];
+
+    // A logged food, the nutrition header's label, then the pencil of its goal progress.
+    private static async Task OpenEditGoalsAsync(IRenderedComponent<RouterMobile> router)
+    {
+        await AddFoodAsync(router, 0, "egg");
+        router.Find(".nutrition-header").Click();
+        Wait(router, () => Visible(router, ".goals-preview__title-icon").Click());
+        Wait(router, () => Assert.NotNull(GoalInput(router, 2).GetAttribute("value")));
+    }
+
     [Fact]
     public async Task Logging_a_food_shows_it_in_its_meal_and_another_phone_of_the_user_gets_it()
     {
@@ -301,19 +314,6 @@ public class LogJobTests
         Assert.Contains("71 mg", router.Find(".body__meal__total").TextContent);
         await router.InvokeAsync(() => header.Instance.OnNutritionScrolling("Right"));
         Wait(router, () => Assert.Contains("Fe:", router.Find(".macro-row__macros").TextContent));
-    }
-
-    // Rows of Edit Goals: fat, carbs, protein, vitamin D, sodium, added sugars, fiber, ...
-    private static IElement GoalInput(IRenderedComponent<RouterMobile> router, int row)
-        => Visible(router).QuerySelectorAll(".edit-goals-body__row input")[row];
-
-    // A logged food, the nutrition header's label, then the pencil of its goal progress.
-    private static async Task OpenEditGoalsAsync(IRenderedComponent<RouterMobile> router)
-    {
-        await AddFoodAsync(router, 0, "egg");
-        router.Find(".nutrition-header").Click();
-        Wait(router, () => Visible(router, ".goals-preview__title-icon").Click());
-        Wait(router, () => Assert.NotNull(GoalInput(router, 2).GetAttribute("value")));
     }
 
     [Fact]
