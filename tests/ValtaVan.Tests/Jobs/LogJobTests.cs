@@ -35,9 +35,7 @@ public class LogJobTests
     {
         router.FindAll(".addfood-button")[meal].Click();
         Wait(router, () => router.Find("input[type=search]"));
-        var search = router.Find("input[type=search]");
-        search.Input(query);
-        search.KeyUp("x");
+        await Type(router, () => router.Find("input[type=search]"), query);
         Wait(router, () => Assert.NotEmpty(router.FindAll(".common-branded-row")));
         await router.FindAll(".common-branded-row").First(r => r.QuerySelector(".common-branded__name")!.TextContent == query).QuerySelector(".add-button")!.ClickAsync(new());
         router.Find(".back-button").Click();
@@ -47,19 +45,26 @@ public class LogJobTests
     private static void Menu(IRenderedComponent<RouterMobile> router, string item)
         => router.FindAll(".dropdown-button").First(b => b.TextContent.StartsWith(item)).MouseDown();
 
-    // The serving input of the label page on top, typed into as a person does.
-    private static void TypeAmount(IRenderedComponent<RouterMobile> router, string amount)
+    // Text typed into an input, key by key as far as the page is concerned: input, then key up. Both on the
+    // renderer's thread, so a page still loading cannot re-render between finding the input and typing.
+    private static Task Type(IRenderedComponent<RouterMobile> router, Func<IElement> input, string text)
+        => router.InvokeAsync(() =>
+        {
+            input().Input(text);
+            input().KeyUp(Key.Enter);
+        });
+
+    // The serving input of the label page on top.
+    private static async Task TypeAmountAsync(IRenderedComponent<RouterMobile> router, string amount)
     {
         Wait(router, () => Visible(router, ".serving-container input"));
-        Visible(router, ".serving-container input").Input(amount);
-        Visible(router, ".serving-container input").KeyUp(amount);
+        await Type(router, () => Visible(router, ".serving-container input"), amount);
     }
 
     private static async Task AddMealAsync(IRenderedComponent<RouterMobile> router, string name)
     {
         router.Find(".addmeal-button").Click();
-        router.Find(".modal-content input").Input(name);
-        router.Find(".modal-content input").KeyUp(Key.Enter);
+        await Type(router, () => router.Find(".modal-content input"), name);
         await router.Find(".modal-content button").ClickAsync(new());
     }
 
@@ -92,7 +97,8 @@ public class LogJobTests
         router.FindAll(".log-header__top-button").Last().Click();
         Wait(router, () => Visible(router, ".log-permissions__share-button").Click());
         Wait(router, () => Visible(router, ".share-with-friends-button").Click());
-        Wait(router, () => Visible(router, "input[type=search]").Input(friend));
+        Wait(router, () => Visible(router, "input[type=search]"));
+        await router.InvokeAsync(() => Visible(router, "input[type=search]").Input(friend));
         Wait(router, () => Assert.Contains(friend, Visible(router, ".usernames").TextContent));
         await Visible(router, ".usernames__item").ClickAsync(new());
         Wait(router, () => Assert.Contains(friend, Visible(router, ".log-permissions__section").TextContent));
@@ -125,7 +131,7 @@ public class LogJobTests
 
             router.FindAll(".addfood-button")[1].Click();
             Wait(router, () => Visible(router, ".recent-row__description").Click());
-            TypeAmount(router, "3");
+            await TypeAmountAsync(router, "3");
             await Visible(router, ".plus-button").ClickAsync(new());
             router.Find(".back-button").Click();
             Wait(router, () => Assert.Contains("3 large", router.FindAll(".body__meal")[1].TextContent));
@@ -169,7 +175,7 @@ public class LogJobTests
         {
             await AddFoodAsync(router, 0, "egg");
             router.Find(".macro-row__info").Click();
-            TypeAmount(router, "2");
+            await TypeAmountAsync(router, "2");
             await router.Find(".module-header__back-button").ClickAsync(new());
             Wait(router, () => Assert.Contains("2 large", LogBody(router)));
             Assert.Contains("143 cal", LogBody(router));
@@ -325,8 +331,7 @@ public class LogJobTests
         {
             await OpenEditGoalsAsync(router);
             Assert.Equal("100", GoalInput(router, 2).GetAttribute("value"));
-            GoalInput(router, 2).Input("150");
-            GoalInput(router, 2).KeyUp("0");
+            await Type(router, () => GoalInput(router, 2), "150");
             await Visible(router, ".header__save").ClickAsync(new());
             Wait(router, () => Assert.Contains("/150 g", Visible(router).TextContent));
             Visible(router, ".goals-preview__title-icon").Click();
@@ -351,8 +356,7 @@ public class LogJobTests
         var (screen, router) = await OpenLogTabAsync(user);
         using var _ = screen;
         await OpenEditGoalsAsync(router);
-        GoalInput(router, row).Input(value);
-        GoalInput(router, row).KeyUp("0");
+        await Type(router, () => GoalInput(router, row), value);
         await Visible(router, ".header__save").ClickAsync(new());
 
         Wait(router, () => Assert.Equal(message, Visible(router, ".goals-error").TextContent));
@@ -429,7 +433,7 @@ public class LogJobTests
         Assert.Contains("143 cal", LogBody(router));
 
         router.FindAll(".macro-row__info").First(r => r.TextContent.Contains("Omelette")).Click();
-        TypeAmount(router, "2");
+        await TypeAmountAsync(router, "2");
         await Visible(router, ".module-header__back-button").ClickAsync(new());
         Wait(router, () => Assert.Contains("286 cal", LogBody(router)));
     }
@@ -489,7 +493,7 @@ public class LogJobTests
 
         Wait(router, () => Assert.Contains("egg", router.FindAll(".body__meal")[4].TextContent));
         router.Find(".macro-row__info").Click();
-        TypeAmount(router, "3");
+        await TypeAmountAsync(router, "3");
         await router.Find(".module-header__back-button").ClickAsync(new());
         Wait(router, () => Assert.Contains("3 large", LogBody(router)));
         Day(router, -1);
