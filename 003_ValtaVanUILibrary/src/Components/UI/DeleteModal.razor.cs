@@ -18,6 +18,7 @@ public partial class DeleteModal
         _idToDelete = idToDelete;
         _isLoading = false;
         _isVisable = true;
+        await InvokeAsync(StateHasChanged);
     }
 
     internal void Close() => _isVisable = false;

@@ -85,6 +85,7 @@ namespace ValtaVan.UILibrary.Components.UI
             _names = names;
             _loading = false;
             _isVisable = true;
+            StateHasChanged();
         }
 
         private void Close()

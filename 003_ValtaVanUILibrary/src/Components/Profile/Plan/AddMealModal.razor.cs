@@ -94,6 +94,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
             _name = _plan.Name;
             _errorMessage = null;
             _isVisable = true;
+            await InvokeAsync(StateHasChanged);
         }
         internal void Close()
         {
