@@ -28,9 +28,10 @@ public class SyncDatabase
             {
                 return _database;
             }
-            _database = new SQLiteAsyncConnection(Constants.DatabasePath, Constants.Flags);
+            var database = new SQLiteAsyncConnection(Constants.DatabasePath, Constants.Flags);
 
-            await _database.CreateTableAsync<SyncItem>();
+            await database.CreateTableAsync<SyncItem>();
+            _database = database;
         }
         finally
         {
