@@ -117,6 +117,9 @@ public class ProfileRecipeJobTests
         El(app, ".macro-row__title", "Rye Toast");
         food = Assert.Single(await screen.Get<IValtaVanService>().GetAllFoods());
         Assert.Equal(("Rye Toast", 2.0, 80.0), (food.Name, food.UnitAmount, food.NutrientLookUpPerUnit[NutrientType.Calories]));
+        Tap(app, ".module-header__back-button");
+        El(app, ".my-row", "Rye Toast");
+        Tap(app, "button", "Manage");
         Tap(app, ".macro-row__buttons button");
         Tap(app, "button", "Delete");
         Seen(app, "No foods have been created...");
@@ -167,6 +170,10 @@ public class ProfileRecipeJobTests
         Tap(app, ".module-header__back-button");
         Type(app, "#recipeServingsEditAmount", "4");
         AddFoodFromLookup(app, "apple");
+        Tap(app, ".macro-row__info", "apple");
+        Type(app, ".serving-container__amount input", "2");
+        Tap(app, ".module-header__back-button");
+        Tap(app, ".delete-button__container", index: 0); // Broth's row is first
         Tap(app, ".recipe-instructions", "Add Instructions");
         Do(app, e => e.Change("Simmer."), "textarea");
         Tap(app, ".instructions-edit__buttons .header__save");
@@ -175,7 +182,7 @@ public class ProfileRecipeJobTests
         Tap(app, ".header__changes .header__save");
         El(app, ".recipe-photo__name", "Stew");
         var stew = await service.GetRecipeAsync(soup.Id);
-        Assert.Equal(("Stew", 4, "Simmer.", 2), (stew.Name, stew.ServingsInRecipe, stew.Instructions, stew.Foods.Count));
+        Assert.Equal(("Stew", 4, "Simmer.", "apple", 2.0), (stew.Name, stew.ServingsInRecipe, stew.Instructions, stew.Foods.Single().Name, stew.Foods.Single().UnitAmount));
         Assert.True(await ImageExistsAsync(soup.Id), soup.Id);
         Tap(app, ".recipe-photo", "Stew");
         El(app, ".author-row");
