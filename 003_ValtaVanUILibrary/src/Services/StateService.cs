@@ -114,7 +114,7 @@ public class StateService : IStateService, IDisposable
         {
             // If this page is empty, the list stays empty but the end flag is still set, so later
             // calls return early instead of refetching.
-            var response = await GetStreamAdapter.GetNotificationFeed(jsRuntime, myUsername, limit);
+            var response = await GetStreamAdapter.GetNotificationFeed(jsRuntime, myUsername, limit, "", true);
             if (response.Length < limit)
             {
                 _isNotificationEnd = true;
