@@ -21,25 +21,22 @@ public static class SyncEndpoints
 
     public static void Map(RouteGroupBuilder api, IConfiguration config)
     {
-        var required = new RemoteVersionResponse
+        // Read on each request: a release changes them while the app runs (appsettings.json is reloaded on change).
+        RemoteVersionResponse Versions(string kind) => new RemoteVersionResponse
         {
-            AndroidVersion = Version(config, "RequiredAndroid", PlatformType.Android),
-            IosVersion = Version(config, "RequiredIos", PlatformType.iOS)
-        };
-        var latest = new RemoteVersionResponse
-        {
-            AndroidVersion = Version(config, "LatestAndroid", PlatformType.Android),
-            IosVersion = Version(config, "LatestIos", PlatformType.iOS)
+            AndroidVersion = Version(config, kind + "Android", PlatformType.Android),
+            IosVersion = Version(config, kind + "Ios", PlatformType.iOS)
         };
 
         api.MapGet("versionandtimestamps", (ClaimsPrincipal user, Store store) => store.Use(user, data =>
         {
+            var required = Versions("Required");
             data.Timestamps.AndroidVersion = required.AndroidVersion;
             data.Timestamps.IosVersion = required.IosVersion;
             return Http.Json(data.Timestamps);
         }));
 
-        api.MapGet("remoteversion", () => Http.Json(latest)).AllowAnonymous();
+        api.MapGet("remoteversion", () => Http.Json(Versions("Latest"))).AllowAnonymous();
 
         api.MapPost("log/error", async (HttpRequest request) =>
         {
