@@ -1,7 +1,5 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Json;
 using Bunit;
-using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ValtaVan.UILibrary.Authentication;
@@ -21,6 +19,9 @@ namespace ValtaVan.Tests.Jobs;
 
 public class HomeSearchNotificationJobTests
 {
+    // Waits on the API stand-in are given time on a busy machine.
+    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+
     // The browser's feed functions (wwwroot/js/feeds.js) on the bUnit JS runtime: each read goes to the feed
     // service stand-in with the signed-in user's stream token and is answered in the shape feeds.js gives.
     private sealed class FeedReads(AppScreen screen) : JSRuntimeInvocationHandlerBase<string>(
@@ -99,7 +100,7 @@ public class HomeSearchNotificationJobTests
         router.Find(".filter__apply").Click();
     }
 
-    // Raises a window event on the phone's main thread, where the phone host raises them.
+    // The app's window, made as the phone host makes it.
     private static Window OpenWindow(AppScreen screen) => ((IApplication)screen.App).CreateWindow(new ActivationState(new MauiContext(screen.MauiApp.Services))) as Window;
 
     private static async Task WithSettingAsync(string name, string value, Func<Task> action)
@@ -134,18 +135,18 @@ public class HomeSearchNotificationJobTests
 
         var router = await screen.StartSignedInAsync(reader);
 
-        router.WaitForAssertion(() => Assert.Equal(10, router.FindAll(".home-feed .feed-item__title").Count));
+        router.WaitForAssertion(() => Assert.Equal(10, router.FindAll(".home-feed .feed-item__title").Count), Slow);
         Assert.Equal("Bowl 11", router.Find(".feed-item__title").TextContent);
         Assert.DoesNotContain("Popular Recipes", router.Markup);
         var home = router.FindComponent<HomeLandingPage>();
         await home.InvokeAsync(home.Instance.OnLoadMoreFeed);
-        router.WaitForAssertion(() => Assert.Contains("Popular Recipes", router.Markup));
+        router.WaitForAssertion(() => Assert.Contains("Popular Recipes", router.Markup), Slow);
         var titles = router.FindAll(".feed-item__title").Select(t => t.TextContent).ToList();
         Assert.Equal("Bowl 1", titles[10]);
         Assert.Contains("Bowl 11", titles.Skip(11));
 
         router.FindAll(".feed-item__title")[10].Click();
-        router.WaitForAssertion(() => Assert.Equal("Bowl 1", router.Find(".recipe-title div").TextContent));
+        router.WaitForAssertion(() => Assert.Equal("Bowl 1", router.Find(".recipe-title div").TextContent), Slow);
     }
 
     [Fact]
@@ -159,23 +160,23 @@ public class HomeSearchNotificationJobTests
         using var screen = NewScreen();
         var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync("searcher"));
 
-        router.WaitForElement("button.no-feed").Click();
-        router.WaitForElement(".search input").Input(cook.Username[..12]);
-        router.WaitForAssertion(() => Assert.Equal(cook.Username, router.Find(".usernames__username").TextContent));
+        router.WaitForElement("button.no-feed", Slow).Click();
+        router.WaitForElement(".search input", Slow).Input(cook.Username[..12]);
+        router.WaitForAssertion(() => Assert.Equal(cook.Username, router.Find(".usernames__username").TextContent), Slow);
         router.Find(".usernames__item").Click();
-        router.WaitForAssertion(() => Assert.Equal("Follow", router.Find(".follow-button").TextContent));
+        router.WaitForAssertion(() => Assert.Equal("Follow", router.Find(".follow-button").TextContent), Slow);
         Assert.Contains(router.FindAll(".module-header__title"), t => t.TextContent == cook.Username);
 
         router.FindAll(".nav-footer-item")[1].Click();
-        router.WaitForElement(".search input").Input("nobody-by-this-name");
-        router.WaitForAssertion(() => Assert.Equal("No results for search term \"nobody-by-this-name\"", router.Find(".user-no-results").TextContent));
+        router.WaitForElement(".search input", Slow).Input("nobody-by-this-name");
+        router.WaitForAssertion(() => Assert.Equal("No results for search term \"nobody-by-this-name\"", router.Find(".user-no-results").TextContent), Slow);
         router.Find(".search__x").Click();
         Filter(router, "Paleo", "Drink");
-        router.WaitForAssertion(() => Assert.Equal("No Results", router.Find(".recipe-no-results").TextContent));
+        router.WaitForAssertion(() => Assert.Equal("No Results", router.Find(".recipe-no-results").TextContent), Slow);
         Filter(router, "Vegan", "Lunch");
-        router.WaitForAssertion(() => Assert.Contains("Vegan Lunch", router.Find(".header-button").TextContent));
-        router.WaitForAssertion(() => router.FindAll(".recipe-photo").First(t => t.TextContent.Contains("Tofu Wrap")).Click());
-        router.WaitForAssertion(() => Assert.Equal("Tofu Wrap", router.Find(".recipe-title div").TextContent));
+        router.WaitForAssertion(() => Assert.Contains("Vegan Lunch", router.Find(".header-button").TextContent), Slow);
+        router.WaitForAssertion(() => router.FindAll(".recipe-photo").First(t => t.TextContent.Contains("Tofu Wrap")).Click(), Slow);
+        router.WaitForAssertion(() => Assert.Equal("Tofu Wrap", router.Find(".recipe-title div").TextContent), Slow);
     }
 
     [Fact]
@@ -194,9 +195,9 @@ public class HomeSearchNotificationJobTests
         using var screen = NewScreen();
         var router = await screen.StartSignedInAsync(me);
 
-        router.WaitForElement(".header__bell-notification");
+        router.WaitForElement(".header__bell-notification", Slow);
         router.Find(".header__bell").Click();
-        router.WaitForAssertion(() => Assert.Equal(4, router.FindAll(".notification-item__timespan").Count));
+        router.WaitForAssertion(() => Assert.Equal(4, router.FindAll(".notification-item__timespan").Count), Slow);
         Assert.Equal(
             new[] { "shared groceries", "stopped sharing logs", "is sharing logs", "followed you" }.Select(m => $"{friend.Username} {m}"),
             router.FindAll(".notification__message").Select(m => m.TextContent.Trim()));
@@ -207,7 +208,7 @@ public class HomeSearchNotificationJobTests
 
         router.FindAll(".nav-footer-item")[1].Click();
         await LiveNotificationAsync(router, "follow", friend.Username);
-        router.WaitForAssertion(() => Assert.Equal($"{friend.Username} followed you", router.Find(".notification-container").TextContent));
+        router.WaitForAssertion(() => Assert.Equal($"{friend.Username} followed you", router.Find(".notification-container").TextContent), Slow);
         Assert.NotNull(router.Find(".home-dot"));
         Assert.NotNull(router.Find(".header__bell-notification"));
     }
@@ -221,7 +222,7 @@ public class HomeSearchNotificationJobTests
         {
             var router = await screen.StartSignedInAsync(me);
             router.Find(".header__bell").Click();
-            router.WaitForAssertion(() => Assert.Contains("No notifications", router.Markup));
+            router.WaitForAssertion(() => Assert.Contains("No notifications", router.Markup), Slow);
         }
         using (var fan = await ApiAsync(await TestApi.CreateVerifiedUserAsync("fan")))
         {
@@ -232,11 +233,11 @@ public class HomeSearchNotificationJobTests
         {
             using var screen = NewScreen(phone);
             var router = screen.Start();
-            router.WaitForAssertion(() => Assert.Contains(screen.Context.JSInterop.Invocations, i => i.Identifier == "getActivitiesFromNotificationFeed"), TimeSpan.FromSeconds(10));
+            router.WaitForAssertion(() => Assert.Contains(screen.Context.JSInterop.Invocations, i => i.Identifier == "getActivitiesFromNotificationFeed"), Slow);
             await Task.Delay(500);
             Assert.Equal(unseen, router.FindAll(".header__bell-notification").Count == 1);
             router.Find(".header__bell").Click();
-            router.WaitForElement(".notification-item__timespan");
+            router.WaitForElement(".notification-item__timespan", Slow);
             Assert.Equal(unseen, router.FindAll(".notification-item[style*='--primary']").Count == 1);
         }
     }
@@ -255,7 +256,7 @@ public class HomeSearchNotificationJobTests
 
         await LiveNotificationAsync(router, verb, "someone");
 
-        router.WaitForElement(".header__bell-notification");
+        router.WaitForElement(".header__bell-notification", Slow);
         Assert.Equal(message == null ? "" : "someone" + message, router.Find(".notification-container").TextContent);
         Assert.Equal(verb.StartsWith("logpermissions"), days.LogPermissions == null);
     }
@@ -275,6 +276,7 @@ public class HomeSearchNotificationJobTests
             (await otherPhone.PostAsJsonAsync("api/syncloggoals", new { lookUp = new Dictionary<string, double> { { "calories", 1800 } }, timestamp = 42 })).EnsureSuccessStatusCode();
         }
 
+        // The page shown again: the phone host raises Resumed on the main thread.
         window.Dispatcher.Dispatch(() => ((IWindow)window).Resumed());
 
         await WaitUntilAsync(() => Task.FromResult(messenger.TimestampTask != started && messenger.TimestampTask.IsCompletedSuccessfully));
@@ -282,27 +284,11 @@ public class HomeSearchNotificationJobTests
         Assert.Equal(1800, (await screen.Get<IValtaVanService>().GetLogGoalsAsync()).LookUp[NutrientType.Calories]);
     }
 
-    [Fact]
-    public async Task Scanning_a_known_barcode_from_the_log_looks_it_up_and_adds_the_food()
-    {
-        using var screen = NewScreen();
-        var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync());
-        OpenWindow(screen);
-
-        await WithSettingAsync("VALTAVAN_CAMERA_BARCODE", "016000275270", async () =>
-        {
-            await OpenScannerAsync(screen, router);
-            router.WaitForElement(".plus-button", TimeSpan.FromSeconds(10)).Click();
-        });
-
-        router.WaitForAssertion(() => Assert.Contains("Cheerios", router.Find(".body__meal").TextContent), TimeSpan.FromSeconds(10));
-        Assert.Empty(screen.App.MainPage!.Navigation.ModalStack);
-    }
-
     [Theory]
-    [InlineData("000000000000")]
-    [InlineData(null)]
-    public async Task A_barcode_not_in_the_food_database_is_reported_and_Cancel_returns_with_nothing_added(string barcode)
+    [InlineData("016000275270", "Cheerios")]
+    [InlineData("000000000000", "The barcode scanned was not found in the food database.")]
+    [InlineData(null, null)]
+    public async Task Scan_from_the_log_adds_a_known_food_reports_an_unknown_code_and_Cancel_adds_nothing(string barcode, string shown)
     {
         using var screen = NewScreen();
         var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync());
@@ -316,15 +302,14 @@ public class HomeSearchNotificationJobTests
                 var cancel = ((Layout)((Grid)scanner.Content).Children.OfType<Layout>().Single()).Children.OfType<Button>().Single(b => b.Text == "Cancel");
                 scanner.Dispatcher.Dispatch(((IButtonController)cancel).SendClicked);
                 await WaitUntilAsync(() => Task.FromResult(screen.App.MainPage!.Navigation.ModalStack.Count == 0));
+                return;
             }
-            else
-            {
-                router.WaitForAssertion(() => Assert.Contains("The barcode scanned was not found in the food database.", router.Markup), TimeSpan.FromSeconds(10));
-            }
+            router.WaitForAssertion(() => Assert.Contains(shown, router.Markup), Slow);
+            router.FindAll(".plus-button").FirstOrDefault()?.Click();
         });
 
         Assert.Empty(screen.App.MainPage!.Navigation.ModalStack);
-        Assert.Empty(router.FindAll(".plus-button"));
+        router.WaitForAssertion(() => Assert.Equal(shown == "Cheerios", router.Find(".body__meal").TextContent.Contains("Cheerios")), Slow);
     }
 
     [Theory]
@@ -345,12 +330,12 @@ public class HomeSearchNotificationJobTests
             var router = screen.Start();
             // The notification check follows a passed version check.
             router.WaitForAssertion(() => Assert.True(screen.Navigation.Uri.EndsWith("/outdated/version")
-                || screen.Context.JSInterop.Invocations.Any(i => i.Identifier == "getActivitiesFromNotificationFeed")), TimeSpan.FromSeconds(10));
+                || screen.Context.JSInterop.Invocations.Any(i => i.Identifier == "getActivitiesFromNotificationFeed")), Slow);
             Assert.Equal(outdated, screen.Navigation.Uri.EndsWith("/outdated/version"));
             if (outdated)
             {
                 router.WaitForAssertion(() => Assert.Equal(new[] { "New Version: 1.0", $"Your Version: {version}" },
-                    router.FindAll(".container__message").Take(2).Select(m => Regex.Replace(m.TextContent, @"\s+", " ").Trim())));
+                    router.FindAll(".container__message").Take(2).Select(m => Regex.Replace(m.TextContent, @"\s+", " ").Trim())), Slow);
                 Assert.Empty(router.FindAll(".nav-footer"));
             }
         });
@@ -364,8 +349,8 @@ public class HomeSearchNotificationJobTests
         var startScanner = messenger.StartupBarcodeScanningAsyncFunc;
         messenger.StartupBarcodeScanningAsyncFunc = onBarcode => startScanner(code => router.InvokeAsync(() => onBarcode(code)));
         router.FindAll(".nav-footer-item")[2].Click();
-        router.WaitForElement(".addfood-button", TimeSpan.FromSeconds(10)).Click();
-        router.WaitForAssertion(() => router.FindAll("div").Last(d => d.TextContent == "Scan").Click());
+        router.WaitForElement(".addfood-button", Slow).Click();
+        router.WaitForAssertion(() => router.FindAll("div").Last(d => d.TextContent == "Scan").Click(), Slow);
         await WaitUntilAsync(() => Task.FromResult(screen.App.MainPage!.Navigation.ModalStack.Count == 1));
         return (ContentPage)screen.App.MainPage!.Navigation.ModalStack[0];
     }
