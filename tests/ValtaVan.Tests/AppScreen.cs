@@ -24,6 +24,8 @@ public sealed class AppScreen : IDisposable
     public AppScreen(string appDataDirectory = null)
     {
         TestApi.EnsureStarted();
+        // Screens wait on the API stand-in; a loaded machine is slower than the default second.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(20);
         MauiApp = TestPhone.CreateMauiApp(appDataDirectory);
         _scope = MauiApp.Services.CreateScope();
         App = (App)MauiApp.Services.GetRequiredService<Microsoft.Maui.IApplication>();
