@@ -483,8 +483,8 @@ public class EditGroceryList : ComponentBase
             List<GroceryItem> items = _groceryList.Items.ToList();
             items.Add(_newGroceryItem);
             _groceryList.Items = items.ToArray();
-            await _grocerySyncService.SaveAsync(_groceryList);
         }
+        await _grocerySyncService.SaveAsync(_groceryList);
 
         await InvokeAsync(StateHasChanged);
     }
