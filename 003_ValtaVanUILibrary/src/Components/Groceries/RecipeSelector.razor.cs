@@ -80,9 +80,10 @@ namespace ValtaVan.UILibrary.Components.Groceries
                 { nameof(OnSelect), onSelect }
             };
 
-        private void Back()
+        private async Task Back()
         {
             _pageStackService.PopPage();
+            await OnBack.InvokeAsync();
         }
     }
 }
