@@ -19,7 +19,7 @@ public class GroceryListPresenter : IGroceryListPresenter
     {
         if (plans.Count == 0)
         {
-            return Array.Empty<GroceryItem>();
+            return groceryListInput?.Values.ToArray() ?? Array.Empty<GroceryItem>();
         }
 
         var recipeServingsLookup = new Dictionary<string, double>();
