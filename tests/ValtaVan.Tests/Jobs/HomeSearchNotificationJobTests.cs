@@ -91,7 +91,7 @@ public class HomeSearchNotificationJobTests
 
     private static void Filter(IRenderedComponent<RouterMobile> router, string diet, string category)
     {
-        router.Find(".header-button").Click();
+        router.WaitForElement(".header-button", Slow).Click();
         foreach (var (group, name) in new[] { ("diet", diet), ("category", category) })
         {
             router.WaitForElement($"input[name={group}]");
@@ -168,6 +168,7 @@ public class HomeSearchNotificationJobTests
         Assert.Contains(router.FindAll(".module-header__title"), t => t.TextContent == cook.Username);
 
         router.FindAll(".nav-footer-item")[1].Click();
+        router.WaitForAssertion(() => Assert.Empty(router.FindAll(".follow-button")), Slow);
         router.WaitForElement(".search input", Slow).Input("nobody-by-this-name");
         router.WaitForAssertion(() => Assert.Equal("No results for search term \"nobody-by-this-name\"", router.Find(".user-no-results").TextContent), Slow);
         router.Find(".search__x").Click();
