@@ -65,11 +65,8 @@ public class CacheItemDatabase : ICacheItemDatabase
     public async Task<int> UpsertItemAsync(CacheItem newCache)
     {
         var db = await Init();
-        var existingCache = await db.Table<CacheItem>().Where(c => c.Key == newCache.Key).FirstOrDefaultAsync();
-
-        return existingCache == null
-            ? await db.InsertAsync(newCache)
-            : await db.UpdateAsync(newCache);
+        // One statement, so two saves of the same key at once cannot both insert it.
+        return await db.InsertOrReplaceAsync(newCache);
     }
 
     public async Task<int> DeleteItemAsync(string key)
