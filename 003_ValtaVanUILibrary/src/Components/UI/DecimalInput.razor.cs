@@ -45,7 +45,11 @@ public partial class DecimalInput
     /// <summary>
     /// A null value shows "0".
     /// </summary>
-    internal void SetInput(double? input) => _inputString = input?.ToString() ?? "0";
+    internal void SetInput(double? input)
+    {
+        _inputString = input?.ToString() ?? "0";
+        StateHasChanged();
+    }
 
     private double GetInputValue()
     {
