@@ -143,6 +143,37 @@ public class LogJobTests
         Assert.Single(otherRouter.FindAll(".body__meal")[0].QuerySelectorAll(".macro-row"));
     }
 
+    // A branded result opens the add page, whose serving box shows the serving and, for another unit, that
+    // unit's amount; My Foods adds a custom food at once.
+    [Fact]
+    public async Task The_add_page_logs_a_branded_food_in_another_unit_and_my_foods_add_at_once()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user);
+        using var _ = screen;
+        var trailMix = new ValtaVan.UILibrary.Models.FoodViewItem { Name = "Trail mix", UnitName = "cup", UnitAmount = 1 };
+        Assert.Null(await screen.Get<IValtaVanService>().CreateFood(trailMix));
+
+        router.FindAll(".addfood-button")[0].Click();
+        Wait(router, () => router.Find("input[type=search]"));
+        await Type(router, () => router.Find("input[type=search]"), "cheerios");
+        Wait(router, () => Visible(router, ".common-branded__details").Click());
+        Wait(router, () => Assert.Equal("1.5", Visible(router, ".serving-container input").GetAttribute("value")));
+        Visible(router, ".serving-container .button-style").Click();
+        await Visible(router).QuerySelectorAll(".dropdown-button").First(b => b.TextContent == "g").MouseDownAsync(new());
+        Wait(router, () => Assert.Equal("39", Visible(router, ".serving-container input").GetAttribute("value")));
+        await TypeAmountAsync(router, "30");
+        await Visible(router, ".plus-button").ClickAsync(new());
+
+        await Visible(router, ".search button").ClickAsync(new());
+        Wait(router, () => Visible(router).QuerySelectorAll(".tabs > div").First(t => t.TextContent == "My Foods").Click());
+        Wait(router, () => Assert.Contains("Trail mix", Visible(router, ".my-row").TextContent));
+        await Visible(router, ".my-row .plus-button").ClickAsync(new());
+        router.Find(".back-button").Click();
+        Wait(router, () => Assert.Contains("Cheerios, General Mills30 g", LogBody(router).Replace("\n", "").Replace("  ", "")));
+        Assert.Contains("Trail mix 1 cup", LogBody(router).Replace("\n", " "));
+    }
+
     [Fact]
     public async Task The_chevrons_the_week_strip_and_the_month_calendar_pick_the_day_shown()
     {
