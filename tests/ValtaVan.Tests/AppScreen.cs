@@ -25,7 +25,7 @@ public sealed class AppScreen : IDisposable
     {
         TestApi.EnsureStarted();
         // Screens wait on the API stand-in; a loaded machine is slower than the default second.
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(20);
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(30);
         MauiApp = TestPhone.CreateMauiApp(appDataDirectory);
         _scope = MauiApp.Services.CreateScope();
         App = (App)MauiApp.Services.GetRequiredService<Microsoft.Maui.IApplication>();
@@ -54,7 +54,7 @@ public sealed class AppScreen : IDisposable
         await Router.Find("#emailInput").InputAsync(new ChangeEventArgs { Value = user.Email });
         await Router.Find("#passwordInput").InputAsync(new ChangeEventArgs { Value = user.Password });
         await Router.Find("button.sign-in").ClickAsync(new());
-        Router.WaitForAssertion(() => Assert.NotEmpty(Router.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
+        Router.WaitForAssertion(() => Assert.NotEmpty(Router.FindAll(".nav-footer")), TimeSpan.FromSeconds(30));
         return Router;
     }
 

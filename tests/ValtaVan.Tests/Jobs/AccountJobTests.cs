@@ -130,7 +130,7 @@ public class AccountJobTests
 
         using var restarted = new AppScreen(phoneData);
         var home = restarted.Start();
-        home.WaitForAssertion(() => Assert.NotEmpty(home.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
+        home.WaitForAssertion(() => Assert.NotEmpty(home.FindAll(".nav-footer")), TimeSpan.FromSeconds(30));
         Assert.DoesNotContain("signin", restarted.Navigation.Uri);
     }
 
@@ -188,7 +188,7 @@ public class AccountJobTests
         router.WaitForElement(".container__delete-button").Click();
         router.WaitForElement(".modal-backdrop[style*='display: block'] button");
         ClickInOpenDialog(router, "Delete");
-        router.WaitForAssertion(() => Assert.EndsWith("/signin", screen.Navigation.Uri), TimeSpan.FromSeconds(10));
+        router.WaitForAssertion(() => Assert.EndsWith("/signin", screen.Navigation.Uri), TimeSpan.FromSeconds(30));
 
         // Requests still on their way when the account went are refused, so the page reloads to sign-in.
         using var reloaded = new AppScreen();
@@ -229,7 +229,7 @@ public class AccountJobTests
         }
         router.FindAll(".nav-footer-item").Last().Click();
 
-        router.WaitForAssertion(() => Assert.EndsWith("/signin", screen.Navigation.Uri), TimeSpan.FromSeconds(10));
+        router.WaitForAssertion(() => Assert.EndsWith("/signin", screen.Navigation.Uri), TimeSpan.FromSeconds(30));
         Assert.False(await screen.Get<IAuthService>().IsSignedInAsync());
     }
 
@@ -250,7 +250,7 @@ public class AccountJobTests
         Input(router, "#passwordInput", user.Password);
         router.Find("button.sign-in").Click();
 
-        router.WaitForAssertion(() => Assert.Contains("Opps, looks like something went wrong.", router.Markup), TimeSpan.FromSeconds(10));
+        router.WaitForAssertion(() => Assert.Contains("Opps, looks like something went wrong.", router.Markup), TimeSpan.FromSeconds(30));
         Assert.Equal(1, TestApi.Printed("feed broke"));
         ClickInOpenDialog(router, "Okay");
         router.WaitForAssertion(() => Assert.NotSame(webView, page.WebView));

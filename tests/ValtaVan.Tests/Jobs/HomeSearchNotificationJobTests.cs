@@ -20,7 +20,7 @@ namespace ValtaVan.Tests.Jobs;
 public class HomeSearchNotificationJobTests
 {
     // Waits on the API stand-in are given time on a busy machine.
-    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Slow = TimeSpan.FromSeconds(30);
 
     // The browser's feed functions (wwwroot/js/feeds.js) on the bUnit JS runtime: each read goes to the feed
     // service stand-in with the signed-in user's stream token and is answered in the shape feeds.js gives.

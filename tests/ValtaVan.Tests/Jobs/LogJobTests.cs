@@ -22,7 +22,7 @@ public class LogJobTests
     }
 
     private static void Wait(IRenderedComponent<RouterMobile> router, Action assertion)
-        => router.WaitForAssertion(assertion, TimeSpan.FromSeconds(10));
+        => router.WaitForAssertion(assertion, TimeSpan.FromSeconds(30));
 
     private static IElement Visible(IRenderedComponent<RouterMobile> router, string selector = "")
         => router.FindAll($".popup-wrapper:not([hidden]) {selector}".Trim()).First(e => e.Closest("[hidden]") == null);

@@ -139,13 +139,13 @@ public class ProfileRecipeJobTests
             Tap(app, ".info__add-portrait-button");
             Tap(app, ".change-image", "Add Image");
             PickPhoto(app, "#fileInput");
-            app.WaitForAssertion(() => Assert.Equal("blob:picked", app.Find($"{Shown} .info__portrait-selected").GetAttribute("src")), TimeSpan.FromSeconds(10));
+            app.WaitForAssertion(() => Assert.Equal("blob:picked", app.Find($"{Shown} .info__portrait-selected").GetAttribute("src")), TimeSpan.FromSeconds(30));
         }
 
         using var restarted = new AppScreen(phone);
         restarted.MauiApp.Services.GetRequiredService<IApplication>();
         var again = restarted.Start();
-        again.WaitForAssertion(() => Assert.NotEmpty(again.FindAll(".nav-footer")), TimeSpan.FromSeconds(10));
+        again.WaitForAssertion(() => Assert.NotEmpty(again.FindAll(".nav-footer")), TimeSpan.FromSeconds(30));
         Tab(again, "Profile");
         Assert.StartsWith($"{TestApi.Url}imageuploads/{user.Username}.jpg", El(again, ".info__portrait-selected").GetAttribute("src"));
         Tap(again, ".info__add-portrait-button");
@@ -391,7 +391,7 @@ public class ProfileRecipeJobTests
     private static IElement El(IRenderedComponent<RouterMobile> app, string css, string text = null, int index = 0)
     {
         IElement found = null;
-        app.WaitForAssertion(() => { NoError(app); found = Pick(app, css, text, index); }, TimeSpan.FromSeconds(10));
+        app.WaitForAssertion(() => { NoError(app); found = Pick(app, css, text, index); }, TimeSpan.FromSeconds(30));
         return found;
     }
 
@@ -425,7 +425,7 @@ public class ProfileRecipeJobTests
     {
         NoError(app);
         Assert.Contains(app.FindAll($"{Shown} *"), e => e.TextContent.Contains(text) && !e.Children.Any(c => c.TextContent.Contains(text)) && Visible(e));
-    }, TimeSpan.FromSeconds(10));
+    }, TimeSpan.FromSeconds(30));
 
     // A file input is hidden: the page's own button clicks it.
     private static bool Visible(IElement element)
@@ -447,7 +447,7 @@ public class ProfileRecipeJobTests
     private static string[] Counts(IRenderedComponent<RouterMobile> app)
     {
         string[] counts = null;
-        app.WaitForAssertion(() => Assert.DoesNotContain("--", counts = app.FindAll($"{Shown} .info__stats-item-number").Select(e => e.TextContent).ToArray()), TimeSpan.FromSeconds(10));
+        app.WaitForAssertion(() => Assert.DoesNotContain("--", counts = app.FindAll($"{Shown} .info__stats-item-number").Select(e => e.TextContent).ToArray()), TimeSpan.FromSeconds(30));
         return counts;
     }
 

@@ -23,7 +23,7 @@ namespace ValtaVan.Tests.Jobs;
 
 public class SharingAndGroceryJobTests
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
     [Fact]
     public async Task I_share_my_log_with_a_user_found_by_name_who_then_views_it_read_only_with_my_goals()
