@@ -349,9 +349,9 @@ public class SharingAndGroceryJobTests
         return screen.StartSignedInAsync(user);
     }
 
-    // Elements the person can see: none of their ancestors is a hidden tab or page.
+    // Elements the person can see: none of their ancestors is a hidden tab, page or dialog.
     private static IEnumerable<IElement> Shown(Router router, string css) =>
-        router.FindAll(css).Where(e => e.Closest("[hidden]") == null);
+        router.FindAll(css).Where(e => e.Closest("[hidden], [style*='display: none']") == null);
 
     // The last shown match that holds the text (and an element that matches inner), once there is one.
     private static IElement Find(Router router, string css, string text = "", string inner = null)

@@ -100,6 +100,7 @@ namespace ValtaVan.UILibrary.Components.Groceries
 
             _errorMessage = null;
             _isVisable = true;
+            await InvokeAsync(StateHasChanged);
         }
 
         internal void Close()
