@@ -131,7 +131,8 @@ public class MobileValtaVanService : IValtaVanService
         var result = await _httpClientHelper.PostAsync(foodRequest, "api/syncingredients");
         if (result == null)
         {
-            _mauiMessenger.TimestampTask = _dataSyncService.Initialize();
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _syncDatabase.UpsertItemAsync<FoodDetailItem>(foodRequest.FoodDetailItem.Id, TimestampType.Foods, foodRequest.FoodDetailItem);
         }
 
         return result;

@@ -115,13 +115,26 @@ public class ProfileRecipeJobTests
         Type(app, ".text-input input", "Rye Toast", 0);
         Tap(app, ".header__save");
         El(app, ".macro-row__title", "Rye Toast");
-        food = Assert.Single(await screen.Get<IValtaVanService>().GetAllFoods());
-        Assert.Equal(("Rye Toast", 2.0, 80.0), (food.Name, food.UnitAmount, food.NutrientLookUpPerUnit[NutrientType.Calories]));
+        // A food created after the edit leaves the edited one as it was saved on the phone.
+        Tap(app, ".header-button", "Create Food");
+        Type(app, ".text-input input", "Honey", 0);
+        Type(app, ".text-input input", "tbsp", 1);
+        Type(app, ".decimal-input input", "1", 0);
+        Tap(app, ".header__save");
+        El(app, ".macro-row__title", "Honey");
         Tap(app, ".module-header__back-button");
-        El(app, ".my-row", "Rye Toast");
+        El(app, ".my-row", "Honey");
+        Assert.Equal(new[] { "Honey", "Rye Toast" }, app.FindAll($"{Shown} .my-row .recent-row__name").Select(e => e.TextContent).Order());
+        food = Assert.Single(await screen.Get<IValtaVanService>().GetAllFoods(), f => f.Name != "Honey");
+        Assert.Equal(("Rye Toast", 2.0, 80.0), (food.Name, food.UnitAmount, food.NutrientLookUpPerUnit[NutrientType.Calories]));
         Tap(app, "button", "Manage");
-        Tap(app, ".macro-row__buttons button");
-        Tap(app, "button", "Delete");
+        for (var left = 1; left >= 0; left--)
+        {
+            Tap(app, ".macro-row__buttons button");
+            Tap(app, "button", "Delete");
+            app.WaitForAssertion(() => Assert.Equal(left, app.FindAll($"{Shown} .macro-row__title").Count), TimeSpan.FromSeconds(30));
+        }
+
         Seen(app, "No foods have been created...");
         Assert.Empty(await screen.Get<IValtaVanService>().GetAllFoods());
     }
