@@ -150,7 +150,7 @@ public class ProfileRecipeJobTests
             var app = await SignInAsync(screen, user);
             Tab(app, "Profile");
             Tap(app, ".info__add-portrait-button");
-            Tap(app, ".change-image", "Add Image");
+            El(app, ".change-image", "Add Image");
             PickPhoto(app, "#fileInput");
             app.WaitForAssertion(() => Assert.Equal("blob:picked", app.Find($"{Shown} .info__portrait-selected").GetAttribute("src")), TimeSpan.FromSeconds(30));
         }
@@ -529,9 +529,11 @@ public class ProfileRecipeJobTests
         return (await client.GetAsync($"{TestApi.Url}imageuploads/{id}.jpg")).IsSuccessStatusCode;
     }
 
-    // Picks a file, waits for its preview and goes back.
+    // Taps the selector's own button, which shows once the page has looked for the current picture (a file
+    // picked before then is dropped when that look ends), picks a file, waits for its preview and goes back.
     private static void PickPhoto(IRenderedComponent<RouterMobile> app, string input)
     {
+        Tap(app, ".change-image");
         Do(app, e => e.Change(""), input);
         El(app, ".info__portrait-selected[src='blob:picked']");
         Tap(app, ".module-header__back-button");
