@@ -184,14 +184,15 @@ public class LogJobTests
         Assert.Equal(today.ToString("ddd, MMM d"), Title(router));
         Assert.Equal(7, router.FindAll(".log-header__top-dates > .log-header__top-button .log-header__top-day").Count);
 
-        router.FindAll(".log-header__top-arrow")[1].Click();
+        // Found and clicked on the renderer's thread: the day still loading re-renders the strip.
+        await router.InvokeAsync(() => router.FindAll(".log-header__top-arrow")[1].Click());
         Wait(router, () => Assert.Equal(today.AddDays(1).ToString("ddd, MMM d"), Title(router)));
-        router.FindAll(".log-header__top-date").First(d => d.TextContent == today.Day.ToString()).ParentElement!.Click();
+        await router.InvokeAsync(() => router.FindAll(".log-header__top-date").First(d => d.TextContent == today.Day.ToString()).ParentElement!.Click());
         Wait(router, () => Assert.Equal(today.ToString("ddd, MMM d"), Title(router)));
 
         router.Find(".log-header__date").Click();
         Wait(router, () => router.Find(".calendar"));
-        router.FindAll(".calendar__item-container").First(d => d.TextContent.Trim() == "1").Click();
+        await router.InvokeAsync(() => router.FindAll(".calendar__item-container").First(d => d.TextContent.Trim() == "1").Click());
         var first = new DateTime(today.Year, today.Month, 1);
         Wait(router, () => Assert.Equal(first.ToString("ddd, MMM d"), Title(router)));
         Assert.Equal(first, screen.Get<IFoodLoggerService>().GetDaySelected());
@@ -480,7 +481,7 @@ public class LogJobTests
         {
             OpenCalendarMonthsBack(router, 3);
             Wait(router, () => Assert.Equal(old.ToString("MMM yyyy"), Visible(router, ".log-header__date").TextContent));
-            router.FindAll(".calendar__item-container").First(d => d.TextContent.Trim() == "1").Click();
+            await router.InvokeAsync(() => router.FindAll(".calendar__item-container").First(d => d.TextContent.Trim() == "1").Click());
             Wait(router, () => Assert.Equal(4, router.FindAll(".meal-title__title").Count));
             await AddFoodAsync(router, 3, "almonds");
         }
