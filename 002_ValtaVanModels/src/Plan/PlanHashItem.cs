@@ -52,6 +52,10 @@ public class PlanHashItem
                     IngredientStatement = i.IngredientStatement,
                     PhotoUrl = i.PhotoUrl,
                     NutrientsPerUnitLookUp = i.NutrientsPerUnitLookUp,
+                    FoodMeasures = i.FoodMeasures?.Select(f => new FoodMeasure
+                    {
+                        Amount = f.Amount, Multiplier = f.Multiplier, UnitName = f.UnitName
+                    }).ToArray()
                 }).ToArray(),
                 Recipes = m.Recipes!.Select(r => new RecipeServingAmountDetail
                 {

@@ -1,3 +1,4 @@
+using ValtaVan.Models.Food;
 using ValtaVan.Models.FoodApi;
 using ValtaVan.Models.Plan;
 using ValtaVan.Models.Recipe;
@@ -49,5 +50,15 @@ public class VersionAndOverviewTests
             Assert.Equal(6, overview[NutrientType.DietaryFiber]);
             Assert.Null(overview[NutrientType.Protein]);
         }
+    }
+
+    [Fact]
+    public void Plan_detail_keeps_each_foods_measures()
+    {
+        var food = new FoodDetailItem { Name = "Rice", FoodMeasures = new[] { new FoodMeasure { UnitName = "cup", Amount = 1, Multiplier = 1.58 } } };
+        var plan = new PlanHashItem { Meals = new[] { new MealDetailItem { Foods = new[] { food }, Recipes = Array.Empty<RecipeServingAmountDetail>() } } };
+
+        var measure = Assert.Single(plan.ToDetailItem().Meals![0].Foods![0].FoodMeasures!);
+        Assert.Equal(("cup", 1, 1.58), (measure.UnitName, measure.Amount, measure.Multiplier));
     }
 }
