@@ -23,6 +23,7 @@ public class RecipeSummaryItem
         if (IsFavorited != other.IsFavorited) return false;
         if (Name != other.Name) return false;
         if (ServingsInRecipe != other.ServingsInRecipe) return false;
+        if (NutrientLookUp!.Count != other.NutrientLookUp!.Count) return false;
 
         foreach (var (key, value) in NutrientLookUp!)
         {
