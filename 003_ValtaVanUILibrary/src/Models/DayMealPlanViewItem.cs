@@ -29,9 +29,13 @@ namespace ValtaVan.UILibrary.Models
         {
             Id = plan.Id;
             Name = plan.Name;
+            Author = plan.Author;
+            EditedBy = plan.EditedBy;
+            IsFavorited = plan.IsFavorited;
             PublishDate = plan.PublishDate;
             Meals = plan.Meals.Select(m => new MealViewItem
             {
+                Id = m.Id,
                 Name = m.Name,
                 Recipes = m.Recipes.Select(r => new RecipeServingsAmountViewItem
                 {

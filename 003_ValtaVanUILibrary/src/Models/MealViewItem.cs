@@ -21,6 +21,7 @@ namespace ValtaVan.UILibrary.Models
         {
             return new MealDetailItem()
             {
+                Id = Id,
                 Name = Name,
                 Recipes = Recipes.Select(r => r.ToDatabaseModel()).ToArray(),
                 Foods = Ingredients.Select(r => r.ToDatabaseModel()).ToArray(),
