@@ -120,7 +120,7 @@ namespace ValtaVan.UILibrary.Services
 
         public bool IsEmpty(TabType tabType)
         {
-            return _popupStack.ContainsKey(tabType) == false;
+            return !_popupStack.TryGetValue(tabType, out var stack) || stack.Count == 0;
         }
 
         public void SetDefaults(TabType tabType)
@@ -158,24 +158,24 @@ namespace ValtaVan.UILibrary.Services
             switch (tabType)
             {
                 case TabType.Home:
-                    PushPage<HomeLandingPage>();
+                    PushPageOnSpecificStack<HomeLandingPage>(tabType);
                     break;
 
                 case TabType.Search:
-                    PushPage<SearchPage>();
+                    PushPageOnSpecificStack<SearchPage>(tabType);
                     break;
 
                 case TabType.Log:
-                    PushPage<LogPage>();
+                    PushPageOnSpecificStack<LogPage>(tabType);
                     break;
 
                 case TabType.Groceries:
-                    PushPage<GroceriesOverview>();
+                    PushPageOnSpecificStack<GroceriesOverview>(tabType);
                     break;
 
                 case TabType.Profile:
                     var parameters = ProfilePage.GetParameters(_username, false, false, false);
-                    PushPage<ProfilePage>(parameters);
+                    PushPageOnSpecificStack<ProfilePage>(tabType, parameters);
                     break;
             }
         }
