@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using System;
@@ -10,8 +11,8 @@ namespace ValtaVan.UILibrary.Extensions
         {
             var rounded = Math.Round(num, 3);
 
-            double decimalNumber = rounded.ToString().Contains('.') ? Clean(rounded) : 0;
-            var remainder = rounded - decimalNumber;
+            double decimalNumber = rounded.ToString(CultureInfo.InvariantCulture).Contains('.') ? Clean(rounded) : 0;
+            var remainder = Math.Truncate(rounded);
 
             var fraction = Fractions.FirstOrDefault(p => Math.Round(p.Value, 3) == decimalNumber);
 
@@ -28,9 +29,9 @@ namespace ValtaVan.UILibrary.Extensions
 
         private static double Clean(double num)
         {
-            string str = num.ToString();
+            string str = num.ToString(CultureInfo.InvariantCulture);
             string decimals = str.Substring(str.IndexOf('.'));
-            return double.Parse(decimals);
+            return double.Parse(decimals, CultureInfo.InvariantCulture);
         }
 
         public static IReadOnlyDictionary<string, double> Fractions = new Dictionary<string, double>

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using ValtaVan.Models.FoodApi;
 using ValtaVan.Models.GroceryList;
@@ -44,6 +45,11 @@ public class ServiceRuleTests
 
         stacks.ResetStacks();
         Assert.Equal(TabType.Home, stacks.CurrentTab);
+        Assert.Empty(stacks.GetPages(TabType.Home));
+
+        // The default page goes onto the tab asked for, not the current one.
+        stacks.SetDefaults(TabType.Search);
+        Assert.Single(stacks.GetPages(TabType.Search));
         Assert.Empty(stacks.GetPages(TabType.Home));
     }
 
@@ -135,6 +141,31 @@ public class ServiceRuleTests
         Assert.Equal("Total Sugars", lookUp.GetDisplayText(NutrientType.Fructose));
         Assert.Equal("g", lookUp.GetUnitOfMeasure(NutrientType.Carbohydrates));
         Assert.Equal(18, lookUp.GetDailyPercentageValue(NutrientType.TotalFat));
+    }
+
+    [Fact]
+    public void A_copied_plan_keeps_its_author_and_favorite_and_a_saved_meal_keeps_its_id()
+    {
+        var plan = new DayMealPlanViewItem { Author = "ann", EditedBy = "bob", IsFavorited = true, Meals = new[] { new MealViewItem { Name = "Lunch" } } };
+
+        Assert.True(new DayMealPlanViewItem(plan).AreEqual(plan));
+        Assert.Equal(plan.Meals[0].Id, plan.Meals[0].ToDatabaseModel().Id);
+    }
+
+    [Fact]
+    public void Fractions_show_the_whole_part_exactly_under_any_culture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            Assert.Equal("2 3/10", 2.3.ToFraction());
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal("1 1/2", 1.5.ToFraction());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     // An IValtaVanService that knows only its recipes.
