@@ -326,7 +326,7 @@ public class LogJobTests
 
         router.Find(".nutrition-header").Click();
         Wait(router, () => Assert.Contains("Daily Goal Progress", Visible(router).TextContent));
-        Assert.Contains("72/2003", Visible(router).TextContent);
+        Assert.Contains("72/2000", Visible(router).TextContent);
         Visible(router, ".goals-preview__expand").Click();
         Wait(router, () => Assert.Equal(12, Visible(router).QuerySelectorAll(".goal-container").Length));
         Visible(router, ".module-header__back-button").Click();

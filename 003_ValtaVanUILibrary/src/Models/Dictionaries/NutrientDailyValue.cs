@@ -27,7 +27,7 @@ public class NutrientDailyValue
 
     public static IDictionary<NutrientType, double> DefaultGoalsLookUp = new Dictionary<NutrientType, double>
     {
-        { NutrientType.Calories, 2003 },
+        { NutrientType.Calories, 2000 },
         { NutrientType.TotalFat, 67 },
         { NutrientType.Carbohydrate, 278 },
         { NutrientType.Protein, 100 },
