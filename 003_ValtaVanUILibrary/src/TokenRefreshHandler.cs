@@ -29,6 +29,7 @@ public class TokenRefreshHandler : DelegatingHandler
 
         if (response.StatusCode == HttpStatusCode.Unauthorized)
         {
+            response.Dispose();
             _authService.SignOut();
             throw new UnauthorizedAccessException();
         }
