@@ -4,8 +4,10 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ValtaVan.UILibrary.Authentication;
 using ValtaVan.UILibrary.Components.HomeFeed;
+using ValtaVan.UILibrary.Components.Search;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.JSInterop;
 using System.Text.RegularExpressions;
 using ValtaVan.Mobile;
 using ValtaVan.Models.Feed;
@@ -139,6 +141,10 @@ public class HomeSearchNotificationJobTests
         Assert.Equal("Bowl 11", router.Find(".feed-item__title").TextContent);
         Assert.DoesNotContain("Popular Recipes", router.Markup);
         var home = router.FindComponent<HomeLandingPage>();
+        // A scroll while the feed service cannot be reached fails; the next scroll loads the page.
+        screen.Context.JSInterop.Setup<string>("getActivitiesFromHomeFeed", _ => true).SetException(new JSException("offline"));
+        await Assert.ThrowsAsync<JSException>(() => home.InvokeAsync(home.Instance.OnLoadMoreFeed));
+        screen.Context.JSInterop.AddInvocationHandler(new FeedReads(screen));
         await home.InvokeAsync(home.Instance.OnLoadMoreFeed);
         router.WaitForAssertion(() => Assert.Contains("Popular Recipes", router.Markup), Slow);
         var titles = router.FindAll(".feed-item__title").Select(t => t.TextContent).ToList();
@@ -181,6 +187,30 @@ public class HomeSearchNotificationJobTests
     }
 
     [Fact]
+    public async Task Search_loads_the_next_page_of_a_filter_after_a_failed_scroll()
+    {
+        using (var cookApi = await ApiAsync(await TestApi.CreateVerifiedUserAsync("cook")))
+        {
+            for (var i = 1; i <= 21; i++)
+            {
+                await PublishRecipeAsync(cookApi, $"Stew {i}", DietType.Keto, FoodCategoryType.Dinner);
+            }
+        }
+        using var screen = NewScreen();
+        var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync("searcher"));
+        router.FindAll(".nav-footer-item")[1].Click();
+        Filter(router, "Keto", "Dinner");
+        router.WaitForAssertion(() => Assert.Equal(20, router.FindAll(".recipe-results .recipe-photo").Count), Slow);
+
+        var search = router.FindComponent<SearchPage>();
+        screen.Context.JSInterop.Setup<string>("getActivitiesFromTagFeed", _ => true).SetException(new JSException("offline"));
+        await Assert.ThrowsAsync<JSException>(() => search.InvokeAsync(search.Instance.OnLoadMoreFeed));
+        screen.Context.JSInterop.AddInvocationHandler(new FeedReads(screen));
+        await search.InvokeAsync(search.Instance.OnLoadMoreFeed);
+        router.WaitForAssertion(() => Assert.Equal(21, router.FindAll(".recipe-results .recipe-photo").Count), Slow);
+    }
+
+    [Fact]
     public async Task Notifications_show_the_dot_every_kind_of_row_with_its_age_and_a_live_one_toasts_and_lights_the_dots()
     {
         var me = await TestApi.CreateVerifiedUserAsync("me");
@@ -212,6 +242,37 @@ public class HomeSearchNotificationJobTests
         router.WaitForAssertion(() => Assert.Equal($"{friend.Username} followed you", router.Find(".notification-container").TextContent), Slow);
         Assert.NotNull(router.Find(".home-dot"));
         Assert.NotNull(router.Find(".header__bell-notification"));
+    }
+
+    [Fact]
+    public async Task Notifications_load_the_next_page_after_a_failed_scroll_and_a_failed_live_reload_is_logged()
+    {
+        var me = await TestApi.CreateVerifiedUserAsync("me");
+        using (var api = await ApiAsync(await TestApi.CreateVerifiedUserAsync("friend")))
+        {
+            (await api.PostAsJsonAsync("api/syncgroceries", new { groceryList = new { id = "week", name = "Week" }, timestamp = 1 })).EnsureSuccessStatusCode();
+            for (var i = 0; i < 21; i++)
+            {
+                (await api.GetAsync($"api/share/{me.Username}/week")).EnsureSuccessStatusCode();
+            }
+        }
+        using var screen = NewScreen();
+        var router = await screen.StartSignedInAsync(me);
+        router.WaitForElement(".header__bell-notification", Slow);
+        router.Find(".header__bell").Click();
+        router.WaitForAssertion(() => Assert.Equal(20, router.FindAll(".notification-item__timespan").Count), Slow);
+
+        var page = router.FindComponent<HomeNotificationsPage>();
+        screen.Context.JSInterop.Setup<string>("getActivitiesFromNotificationFeed", _ => true).SetException(new JSException("offline"));
+        await Assert.ThrowsAsync<JSException>(() => page.InvokeAsync(page.Instance.OnLoadMoreFeed));
+        screen.Context.JSInterop.AddInvocationHandler(new FeedReads(screen));
+        await page.InvokeAsync(page.Instance.OnLoadMoreFeed);
+        router.WaitForAssertion(() => Assert.Equal(21, router.FindAll(".notification-item__timespan").Count), Slow);
+
+        // A live notification reloads the list; that read fails and is logged.
+        screen.Context.JSInterop.Setup<string>("getActivitiesFromNotificationFeed", _ => true).SetException(new JSException("notifications offline"));
+        await LiveNotificationAsync(router, "follow", "someone");
+        await WaitUntilAsync(() => Task.FromResult(TestApi.Printed("notifications offline") == 1));
     }
 
     [Fact]

@@ -304,28 +304,34 @@ public class HomeLandingPage : ComponentBase, IAsyncDisposable
 
         _loadingFeed = true;
 
-        // The cursor is the Id of the last item now shown; the returned Items then replace the
-        // list instead of being appended.
-        var result = await _stateService.GetHomeFeedItemsAsync(_jsRuntime, _authInfo.Username, 10, _feedItems[_feedItems.Count - 1].Id);
-
-        _feedItems = result.items;
-
-        if(result.isEnd)
+        try
         {
-            _isFeedEnd = true;
+            // The cursor is the Id of the last item now shown; the returned Items then replace the
+            // list instead of being appended.
+            var result = await _stateService.GetHomeFeedItemsAsync(_jsRuntime, _authInfo.Username, 10, _feedItems[_feedItems.Count - 1].Id);
 
-            var popularItemsResult = await _stateService.GetTagFeedItemsAsync(_jsRuntime, "all", 20);
+            _feedItems = result.items;
 
-            _popularFeedItems = popularItemsResult.items.Reverse().ToArray();
+            if(result.isEnd)
+            {
+                _isFeedEnd = true;
+
+                var popularItemsResult = await _stateService.GetTagFeedItemsAsync(_jsRuntime, "all", 20);
+
+                _popularFeedItems = popularItemsResult.items.Reverse().ToArray();
+            }
+
+            // InvokeAsync is used because this path starts from a JS interop call, so rendering goes
+            // through the renderer's dispatcher.
+            await InvokeAsync(StateHasChanged);
         }
+        finally
+        {
+            // Released even when a fetch fails, so a later scroll can load again.
+            _semaphoreSlim.Release();
 
-        // InvokeAsync is used because this path starts from a JS interop call, so rendering goes
-        // through the renderer's dispatcher.
-        await InvokeAsync(StateHasChanged);
-
-        _semaphoreSlim.Release();
-
-        _loadingFeed = false;
+            _loadingFeed = false;
+        }
     }
 
     private void NavigateToRecipe(string username, string recipeId)

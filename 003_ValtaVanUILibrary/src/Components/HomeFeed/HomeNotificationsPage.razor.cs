@@ -2,6 +2,7 @@ using ValtaVan.Models.Feed;
 using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Authentication;
 using ValtaVan.UILibrary.Extensions;
+using ValtaVan.UILibrary.Exceptions;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
@@ -290,9 +291,17 @@ public class HomeNotificationsPage : ComponentBase, IAsyncDisposable
 
     private async void OnNewNotification(NotificationItem notification)
     {
-        _stateService.ClearNotificationCache();
-        _notificationResult = await _stateService.GetNotificationsAsync(_jsRuntime, _authInfo.Username, false);
-        await InvokeAsync(StateHasChanged);
+        try
+        {
+            _stateService.ClearNotificationCache();
+            _notificationResult = await _stateService.GetNotificationsAsync(_jsRuntime, _authInfo.Username, false);
+            await InvokeAsync(StateHasChanged);
+        }
+        catch (Exception ex)
+        {
+            var trace = ex is HttpException ? (ex as HttpException)!.Trace : ex.ToString();
+            await _valtavanService.LogExceptionAsync(_authInfo.Username, trace);
+        }
     }
 
     private string? _idGettingDownloaded = null;
@@ -322,13 +331,18 @@ public class HomeNotificationsPage : ComponentBase, IAsyncDisposable
         await _semaphoreSlimNotificaitons.WaitAsync();
         _loadingNotificationFeed = true;
 
-        _notificationResult = await _stateService.GetNotificationsAsync(_jsRuntime, _authInfo.Username, true);
+        try
+        {
+            _notificationResult = await _stateService.GetNotificationsAsync(_jsRuntime, _authInfo.Username, true);
 
-        await InvokeAsync(StateHasChanged);
+            await InvokeAsync(StateHasChanged);
+        }
+        finally
+        {
+            _semaphoreSlimNotificaitons.Release();
 
-        _semaphoreSlimNotificaitons.Release();
-
-        _loadingNotificationFeed = false;
+            _loadingNotificationFeed = false;
+        }
     }
 
     private string GetTimePassed(DateTime createdAt)

@@ -103,20 +103,25 @@ public partial class SearchPage : ComponentBase, IAsyncDisposable
 
         _loadingFeed = true;
 
-        var (items, isEnd) = await _stateService.GetTagFeedItemsAsync(_jsRuntime, _tagInfo.tag, 20, _feedItems[_feedItems.Count - 1].Id);
-
-        _feedItems = items;
-
-        if (isEnd)
+        try
         {
-            _isFeedEnd = true;
+            var (items, isEnd) = await _stateService.GetTagFeedItemsAsync(_jsRuntime, _tagInfo.tag, 20, _feedItems[_feedItems.Count - 1].Id);
+
+            _feedItems = items;
+
+            if (isEnd)
+            {
+                _isFeedEnd = true;
+            }
+
+            StateHasChanged();
         }
+        finally
+        {
+            _semaphoreSlim.Release();
 
-        StateHasChanged();
-
-        _semaphoreSlim.Release();
-
-        _loadingFeed = false;
+            _loadingFeed = false;
+        }
     }
 
     public async ValueTask DisposeAsync()
