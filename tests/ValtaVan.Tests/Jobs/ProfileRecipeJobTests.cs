@@ -167,6 +167,26 @@ public class ProfileRecipeJobTests
     }
 
     [Fact]
+    public async Task A_profile_picture_the_server_refuses_is_not_shown_as_saved()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        using var screen = new AppScreen();
+        PhotoPicker(screen);
+        // The selector's upload goes out without the sign-in, so the server refuses it.
+        screen.Context.Services.AddTransient(_ => new HttpClient { BaseAddress = new Uri(TestApi.Url) });
+        var app = await SignInAsync(screen, user);
+        Tab(app, "Profile");
+        Tap(app, ".info__add-portrait-button");
+        El(app, ".change-image", "Add Image");
+        PickPhoto(app, "#fileInput");
+
+        // The profile shows its tab bar again once the selector has closed.
+        app.WaitForElement(".footer", TimeSpan.FromSeconds(30));
+        Assert.NotEqual("blob:picked", El(app, ".info__portrait-selected").GetAttribute("src"));
+        Assert.False(await ImageExistsAsync(user.Username));
+    }
+
+    [Fact]
     public async Task Edit_my_recipe_then_delete_it_from_the_template_that_uses_it()
     {
         var user = await TestApi.CreateVerifiedUserAsync();

@@ -45,7 +45,7 @@ namespace ValtaVan.UILibrary.Components.Profile
             _deepSave = DeepSave;
 
             var url = _imageId.ToImageUrl();
-            var response = await _httpClient.GetAsync(url);
+            using var response = await _httpClient.GetAsync(url);
 
             _imageUrl = response.IsSuccessStatusCode ? url : null;
             _errorMessage = null;
@@ -71,23 +71,28 @@ namespace ValtaVan.UILibrary.Components.Profile
                 { nameof(ImageId), imageId }
             };
 
-        public async static Task SaveToBlobAsync(
+        public async static Task<bool> SaveToBlobAsync(
             ImageInfo imageInfo,
             IJSRuntime jsRuntime,
             HttpClient httpClient)
         {
-            var stream = await JSAdapter.GetFileStreamAsync(jsRuntime, imageInfo.Blob);
-            var content = new MultipartFormDataContent
+            using var stream = await JSAdapter.GetFileStreamAsync(jsRuntime, imageInfo.Blob);
+            using var content = new MultipartFormDataContent
             {
                 { new StreamContent(stream), "File", imageInfo.FileName + ".jpg" }
             };
 
-            await httpClient.PostAsync("api/uploadimage", content);
+            using var response = await httpClient.PostAsync("api/uploadimage", content);
+            if (!response.IsSuccessStatusCode)
+            {
+                return false;
+            }
 
             imageInfo.FileName.RenewCache();
+            return true;
         }
 
-        private async Task SaveToBlobAsync(ImageInfo imageInfo)
+        private async Task<bool> SaveToBlobAsync(ImageInfo imageInfo)
             => await SaveToBlobAsync(imageInfo, _jsRuntime, _httpClient);
 
         private async Task HandleFileInput(ChangeEventArgs e)
@@ -135,7 +140,10 @@ namespace ValtaVan.UILibrary.Components.Profile
             if (_deepSave)
             {
                 _isLoading = true;
-                await SaveToBlobAsync(imageInfo);
+                if (!await SaveToBlobAsync(imageInfo))
+                {
+                    imageInfo = null;
+                }
                 _isLoading = false;
             }
 
