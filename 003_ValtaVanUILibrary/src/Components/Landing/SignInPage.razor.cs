@@ -204,6 +204,7 @@ namespace ValtaVan.UILibrary.Components.Landing
             // unverified case rather than a reported error.
             if (!isSuccess)
             {
+                _errorMessage = null;
                 await _confirmationModal.OpenAsync("Looks like your account has not been verified yet. Would you like to resend the verification email?");
                 _loadingLogin = false;
                 return;

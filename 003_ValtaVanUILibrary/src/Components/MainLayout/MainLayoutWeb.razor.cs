@@ -173,10 +173,17 @@ public class MainLayoutWeb : LayoutComponentBase, IDisposable
 
     private async Task ShowNotificationMessage()
     {
+        var notification = _notification;
         await InvokeAsync(async () =>
         {
             StateHasChanged();
             await Task.Delay(3000);
+            // A newer notification keeps showing for its own three seconds.
+            if (_notification != notification)
+            {
+                return;
+            }
+
             _notificationImageFailedToLoad = false;
             _notification = null;
             StateHasChanged();

@@ -484,6 +484,11 @@ public class ProfilePage : ComponentBase
 
     private async Task Follow()
     {
+        if (_topLoading || _followButtonLoading)
+        {
+            return;
+        }
+
         _followButtonLoading = true;
         await InvokeAsync(StateHasChanged);
 

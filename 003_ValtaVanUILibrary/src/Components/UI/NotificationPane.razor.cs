@@ -60,14 +60,14 @@ namespace ValtaVan.UILibrary.Components.UI
         public async Task ShowMessage(string message, int delay)
         {
             _cancellationTokenSource?.Cancel();
+            _cancellationTokenSource = new CancellationTokenSource();
+            CancellationToken token = _cancellationTokenSource.Token;
             // Clearing the message and rendering first removes the old banner, so even a repeated
             // identical message is drawn anew.
             _message = null;
             // InvokeAsync lets ShowMessage be called from outside the renderer's synchronization
             // context.
             await InvokeAsync(StateHasChanged);
-            _cancellationTokenSource = new CancellationTokenSource();
-            CancellationToken token = _cancellationTokenSource.Token;
             _message = message;
             await InvokeAsync(StateHasChanged);
 

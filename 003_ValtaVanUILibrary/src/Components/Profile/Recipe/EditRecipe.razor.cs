@@ -566,7 +566,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
             }
 
             var picUrl = _recipe.Id.ToImageUrl();
-            var picRes = await _httpClient.GetAsync(picUrl);
+            using var picRes = await _httpClient.GetAsync(picUrl);
             _recipePic = picRes.IsSuccessStatusCode ? picUrl : null;
             _loadingPage = false;
         }
