@@ -336,6 +336,13 @@ public class LogJobTests
         Wait(router, () => Assert.Contains("Breakfast", Visible(router, ".module-header__title").TextContent));
         Assert.DoesNotContain("Daily Goal Progress", Visible(router).TextContent);
         Assert.Contains("Total Calories", Visible(router).TextContent);
+
+        // An empty meal has no calories to share out, so each calorie % is 0.
+        Visible(router, ".module-header__back-button").Click();
+        Wait(router, () => Assert.NotEmpty(router.FindAll(".nav-footer")));
+        router.FindAll(".meal-title__title")[1].Click();
+        Wait(router, () => Assert.Contains("Lunch", Visible(router, ".module-header__title").TextContent));
+        Assert.Equal(["0 %", "0 %", "0 %"], Visible(router).QuerySelectorAll(".nutrient-row").Where(r => r.TextContent.Contains("Calorie %")).Select(r => r.QuerySelector(".nutrient-row__values")!.TextContent.Trim()));
     }
 
     [Fact]

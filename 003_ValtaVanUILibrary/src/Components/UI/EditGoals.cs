@@ -184,7 +184,7 @@ public class EditGoals : ComponentBase
 
     private string GetCaloriePercentDescription(NutrientType goal, double caloriesPerGram)
     {
-        return $"{Math.Round(_nutrientLookUpRequest[goal] * caloriesPerGram / CalculatedCalories * 100, 0)}% of Total Calories";
+        return $"{(CalculatedCalories == 0 ? 0 : Math.Round(_nutrientLookUpRequest[goal] * caloriesPerGram / CalculatedCalories * 100, 0))}% of Total Calories";
     }
 
     protected override void OnAfterRender(bool firstRender)

@@ -31,9 +31,9 @@ public class NutritionLabel : ComponentBase, IDisposable
     private double CalculatedCaloriesForMacroPercent => Math.Round((Item.NutrientLookUp.GetValue(NutrientType.Carbohydrates) ?? 0) * 4 +
                                     ((Item.NutrientLookUp.GetValue(NutrientType.Protein) ?? 0) * 4) +
                                     (Item.NutrientLookUp.GetValue(NutrientType.TotalLipid) ?? 0) * 9, 0);
-    private double ProteinPercent => Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.Protein) ?? 0) * 4) / CalculatedCaloriesForMacroPercent * 100, 0);
-    private double CarbsPercent => Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.Carbohydrates) ?? 0) * 4) / CalculatedCaloriesForMacroPercent * 100, 0);
-    private double FatPercent => Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.TotalLipid) ?? 0) * 9) / CalculatedCaloriesForMacroPercent * 100, 0);
+    private double ProteinPercent => CalculatedCaloriesForMacroPercent == 0 ? 0 : Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.Protein) ?? 0) * 4) / CalculatedCaloriesForMacroPercent * 100, 0);
+    private double CarbsPercent => CalculatedCaloriesForMacroPercent == 0 ? 0 : Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.Carbohydrates) ?? 0) * 4) / CalculatedCaloriesForMacroPercent * 100, 0);
+    private double FatPercent => CalculatedCaloriesForMacroPercent == 0 ? 0 : Math.Round(((Item.NutrientLookUp.GetValue(NutrientType.TotalLipid) ?? 0) * 9) / CalculatedCaloriesForMacroPercent * 100, 0);
     private double PercentageTotal => (ProteinPercent + CarbsPercent + FatPercent) - 100;
     private double ProteinPercentDisplay
     {
