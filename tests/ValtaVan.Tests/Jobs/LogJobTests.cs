@@ -1,6 +1,8 @@
 using IElement = AngleSharp.Dom.IElement;
+using System.Globalization;
 using Bunit;
 using ValtaVan.Mobile;
+using ValtaVan.Models.FoodApi;
 using ValtaVan.UILibrary.Components.UI.Footer;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
@@ -383,6 +385,28 @@ public class LogJobTests
             var goals = await screen.Get<ILogGoalService>().GetLogGoals(user.Username);
             Assert.Equal(150, goals.LookUp[ValtaVan.Models.FoodApi.NutrientType.Protein]);
         }
+    }
+
+    [Fact]
+    public async Task Edit_goals_reads_a_typed_dot_as_the_decimal_point_where_the_phone_writes_a_comma()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user);
+        using var _ = screen;
+        await OpenEditGoalsAsync(router);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            await Type(router, () => GoalInput(router, 2), "150.5");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        await Visible(router, ".header__save").ClickAsync(new());
+        Assert.Equal(150.5, (await screen.Get<ILogGoalService>().GetLogGoals(user.Username)).LookUp[NutrientType.Protein]);
     }
 
     [Theory]

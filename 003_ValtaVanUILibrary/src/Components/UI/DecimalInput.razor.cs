@@ -9,6 +9,7 @@ using ValtaVan.UILibrary.Adapters;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace ValtaVan.UILibrary.Components.UI;
@@ -47,7 +48,7 @@ public partial class DecimalInput
     /// </summary>
     internal void SetInput(double? input)
     {
-        _inputString = input?.ToString() ?? "0";
+        _inputString = input?.ToString(CultureInfo.InvariantCulture) ?? "0";
         StateHasChanged();
     }
 
@@ -55,7 +56,7 @@ public partial class DecimalInput
     {
         if (string.IsNullOrWhiteSpace(_inputString) || _inputString == "." || _inputString == "0.") return 0;
 
-        return double.Parse(_inputString.Trim());
+        return double.Parse(_inputString.Trim(), CultureInfo.InvariantCulture);
     }
 
     private async Task SelectInputText() => await JSAdapter.SelectInputText(_jsRuntime, _inputId);
@@ -72,7 +73,7 @@ public partial class DecimalInput
             filteredString == "." ||
             filteredString == "0.") filteredString = "0";
 
-        if (double.TryParse(filteredString.Trim(), out double result))
+        if (double.TryParse(filteredString.Trim(), CultureInfo.InvariantCulture, out double result))
             await InputValueChanged.InvokeAsync(result);
     }
 
