@@ -1,8 +1,10 @@
 using IElement = AngleSharp.Dom.IElement;
 using System.Globalization;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using ValtaVan.Mobile;
 using ValtaVan.Models.FoodApi;
+using ValtaVan.UILibrary.Models;
 using ValtaVan.UILibrary.Components.UI.Footer;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
@@ -13,9 +15,11 @@ namespace ValtaVan.Tests.Jobs;
 public class LogJobTests
 {
     // The phone creates the App (which wires the messenger) before the web view shows RouterMobile.
-    private static async Task<(AppScreen Screen, IRenderedComponent<RouterMobile> Router)> OpenLogTabAsync((string Username, string Email, string Password) user)
+    // A food search given here answers the add page's searches in place of the API's.
+    private static async Task<(AppScreen Screen, IRenderedComponent<RouterMobile> Router)> OpenLogTabAsync((string Username, string Email, string Password) user, INutritionixService foods = null)
     {
         var screen = new AppScreen();
+        if (foods != null) screen.Context.Services.AddSingleton(foods);
         screen.Get<Microsoft.Maui.IApplication>();
         var router = await screen.StartSignedInAsync(user);
         router.FindAll(".nav-footer-item")[2].Click();
@@ -424,6 +428,53 @@ public class LogJobTests
 
         Wait(router, () => Assert.Equal(message, Visible(router, ".goals-error").TextContent));
         Assert.Equal(100, (await screen.Get<IValtaVanService>().GetLogGoalsAsync())!.LookUp[ValtaVan.Models.FoodApi.NutrientType.Protein]);
+    }
+
+    [Fact]
+    public async Task Clearing_the_food_search_while_it_runs_keeps_the_history_and_drops_the_late_results()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var results = new TaskCompletionSource<TypeAheadResponse>();
+        var foods = new FoodSearch(results.Task);
+        var (screen, router) = await OpenLogTabAsync(user, foods);
+        using var _ = screen;
+        router.FindAll(".addfood-button")[0].Click();
+        Wait(router, () => router.Find("input[type=search]"));
+        await Type(router, () => router.Find("input[type=search]"), "egg");
+        await foods.Searched.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        await Visible(router, ".search button").ClickAsync(new());
+        results.SetResult(new TypeAheadResponse { Common = [new TypeAheadCommon { FoodName = "egg", ServingUnit = "large", ServingQty = 1 }] });
+        await router.InvokeAsync(() => { });
+        Assert.Contains("History", Visible(router).TextContent);
+        Assert.Empty(router.FindAll(".common-branded-row"));
+    }
+
+    [Fact]
+    public async Task A_food_search_that_fails_shows_the_error_message_and_the_app_goes_on()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user, new FoodSearch(Task.FromException<TypeAheadResponse>(new HttpRequestException("No network"))));
+        using var _ = screen;
+        router.FindAll(".addfood-button")[0].Click();
+        Wait(router, () => router.Find("input[type=search]"));
+        await Type(router, () => router.Find("input[type=search]"), "egg");
+        Wait(router, () => Assert.Contains("Opps, looks like something went wrong.", router.Markup));
+    }
+
+    // The food search, answering every query with the given task; a food's own lookups are not used.
+    private sealed class FoodSearch(Task<TypeAheadResponse> answer) : INutritionixService
+    {
+        public TaskCompletionSource Searched { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public Task<TypeAheadResponse> SearchAsync(TypeAheadRequest request)
+        {
+            Searched.TrySetResult();
+            return answer;
+        }
+
+        public Task<FoodViewItem> GetCommonAsync(string name) => throw new NotSupportedException();
+        public Task<FoodViewItem> GetBrandedAsync(string nixItemId) => throw new NotSupportedException();
+        public Task<FoodViewItem> GetByUPCAsync(string upc) => throw new NotSupportedException();
     }
 
     [Fact]

@@ -34,7 +34,7 @@ using ValtaVan.Models.User;
 using ValtaVan.Models.Food;
 
 namespace ValtaVan.UILibrary.Components.UI;
-public class AddIngredientOrRecipe : ComponentBase
+public class AddIngredientOrRecipe : ComponentBase, IDisposable
 {
     /// <summary>
     /// Added as a bare attribute to every element and written into every markup string, so style
@@ -985,12 +985,24 @@ public class AddIngredientOrRecipe : ComponentBase
     }
 
     /// <summary>
-    /// Runs on a timer thread, not the renderer's context. FilterResultsAsync therefore re-renders
-    /// through InvokeAsync(StateHasChanged).
+    /// Runs on a timer thread, not the renderer's context, so the search runs through InvokeAsync
+    /// and a failure goes to the error boundary like a handler's.
     /// </summary>
     private async void FilterResultsTimerAsync(Object source)
     {
-        await FilterResultsAsync();
+        try
+        {
+            await InvokeAsync(FilterResultsAsync);
+        }
+        catch (Exception ex)
+        {
+            await DispatchExceptionAsync(ex);
+        }
+    }
+
+    public void Dispose()
+    {
+        timer?.Dispose();
     }
 
     private async Task FilterResultsAsync()
@@ -1017,8 +1029,11 @@ public class AddIngredientOrRecipe : ComponentBase
         }
 
         // The query is the trimmed text, so "  apple " is sent as "apple". A null response, or a
-        // null list within it, becomes an empty list.
-        var results = await _nutritionixService.SearchAsync(new TypeAheadRequest() { Query = searchText?.Trim() ?? string.Empty });
+        // null list within it, becomes an empty list. Results for text that has since changed are
+        // dropped.
+        var query = searchText?.Trim() ?? string.Empty;
+        var results = await _nutritionixService.SearchAsync(new TypeAheadRequest() { Query = query });
+        if (query != (searchText?.Trim() ?? string.Empty)) return;
 
         commonFoodSearchResults = results?.Common ?? Array.Empty<TypeAheadCommon>();
         brandedFoodSearchResults = results?.Branded ?? Array.Empty<TypeAheadBranded>();
