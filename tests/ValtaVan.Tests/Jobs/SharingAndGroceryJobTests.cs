@@ -4,11 +4,13 @@ using System.Text.Json;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 using ValtaVan.Models.Food;
 using ValtaVan.Models.FoodApi;
 using ValtaVan.Models.GroceryList;
 using ValtaVan.Models.Logging;
 using ValtaVan.Models.Recipe;
+using ValtaVan.Models.User;
 using ValtaVan.Tests.UILibrary;
 using ValtaVan.UILibrary.Components.Groceries;
 using ValtaVan.UILibrary.Models;
@@ -309,6 +311,41 @@ public class SharingAndGroceryJobTests
             router.WaitForAssertion(() => Assert.Equal(offered, Shown(router, ".usernames__item").Any(e => e.TextContent.Contains(username))), Wait);
             Assert.Equal(!offered, router.Markup.Contains($"No results found for \"{username}\""));
         }
+    }
+
+    [Fact]
+    public async Task Sharing_search_keeps_the_latest_text_s_users_when_an_earlier_lookup_ends_last()
+    {
+        var owner = await TestApi.CreateVerifiedUserAsync("owner");
+        var other = await SignedInOnceAsync("other");
+        using var screen = new AppScreen();
+        var earlier = new TaskCompletionSource();
+        screen.Context.Services.AddSingleton<IGlobalUsersService>(new HeldLookups(screen.Get<IGlobalUsersService>(), "nobody", earlier.Task));
+        var router = await StartAsync(screen, owner);
+        await Tab(router, "Log");
+        await OpenLogSharing(router);
+        await Click(router, ".log-permissions__share-button", "Manage Sharing");
+        await Click(router, ".share-with-friends-button");
+        var held = Find(router, "input[type=search]").InputAsync(new ChangeEventArgs { Value = "nobody" });
+        await Find(router, "input[type=search]").InputAsync(new ChangeEventArgs { Value = other.Username });
+        Find(router, ".usernames__item", other.Username);
+        earlier.SetResult();
+        await held;
+        Find(router, ".usernames__item", other.Username);
+    }
+
+    // The phone's user lookups, except that the one for the held text ends only when the test lets it.
+    private sealed class HeldLookups(IGlobalUsersService users, string heldText, Task held) : IGlobalUsersService
+    {
+        public Task<UserResult> GetUserAsync(string username) => users.GetUserAsync(username);
+
+        public async Task<IReadOnlyList<UserResult>> GetUsersStartWithAsync(string str)
+        {
+            if (str == heldText) await held;
+            return await users.GetUsersStartWithAsync(str);
+        }
+
+        public Task MakeSureUsersUpToDateAsync() => users.MakeSureUsersUpToDateAsync();
     }
 
     // A user who has signed in once on their own phone, which lists them in the user directory.

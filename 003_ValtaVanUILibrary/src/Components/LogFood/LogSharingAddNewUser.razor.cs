@@ -147,12 +147,18 @@ namespace ValtaVan.UILibrary.Components.LogFood
             if (string.IsNullOrEmpty(_searchText))
             {
                 _filteredUsernames = Array.Empty<ValtaVan.Models.User.UserResult>();
+                _searchLoading = false;
                 return;
             }
 
             _searchLoading = true;
 
-            _filteredUsernames = (await _globalUsersService.GetUsersStartWithAsync(_searchText)).Where(u => u.Username != _userInfo.Username && !_userPermissions.GrantedPermissions.Any(gp => gp.Username == u.Username)).ToArray();
+            // A lookup for text that has since changed is dropped, so only the latest one shows.
+            var searchText = _searchText;
+            var filteredUsernames = (await _globalUsersService.GetUsersStartWithAsync(searchText)).Where(u => u.Username != _userInfo.Username && !_userPermissions.GrantedPermissions.Any(gp => gp.Username == u.Username)).ToArray();
+            if (searchText != _searchText) return;
+
+            _filteredUsernames = filteredUsernames;
             _searchLoading = false;
         }
 
@@ -160,6 +166,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         {
             _filteredUsernames = Array.Empty<ValtaVan.Models.User.UserResult>();
             _searchText = string.Empty;
+            _searchLoading = false;
         }
     }
 }
