@@ -1,6 +1,10 @@
 using IElement = AngleSharp.Dom.IElement;
+using System.Globalization;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using ValtaVan.Mobile;
+using ValtaVan.Models.FoodApi;
+using ValtaVan.UILibrary.Models;
 using ValtaVan.UILibrary.Components.UI.Footer;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
@@ -11,9 +15,11 @@ namespace ValtaVan.Tests.Jobs;
 public class LogJobTests
 {
     // The phone creates the App (which wires the messenger) before the web view shows RouterMobile.
-    private static async Task<(AppScreen Screen, IRenderedComponent<RouterMobile> Router)> OpenLogTabAsync((string Username, string Email, string Password) user)
+    // A food search given here answers the add page's searches in place of the API's.
+    private static async Task<(AppScreen Screen, IRenderedComponent<RouterMobile> Router)> OpenLogTabAsync((string Username, string Email, string Password) user, INutritionixService foods = null)
     {
         var screen = new AppScreen();
+        if (foods != null) screen.Context.Services.AddSingleton(foods);
         screen.Get<Microsoft.Maui.IApplication>();
         var router = await screen.StartSignedInAsync(user);
         router.FindAll(".nav-footer-item")[2].Click();
@@ -336,6 +342,13 @@ public class LogJobTests
         Wait(router, () => Assert.Contains("Breakfast", Visible(router, ".module-header__title").TextContent));
         Assert.DoesNotContain("Daily Goal Progress", Visible(router).TextContent);
         Assert.Contains("Total Calories", Visible(router).TextContent);
+
+        // An empty meal has no calories to share out, so each calorie % is 0.
+        Visible(router, ".module-header__back-button").Click();
+        Wait(router, () => Assert.NotEmpty(router.FindAll(".nav-footer")));
+        router.FindAll(".meal-title__title")[1].Click();
+        Wait(router, () => Assert.Contains("Lunch", Visible(router, ".module-header__title").TextContent));
+        Assert.Equal(["0 %", "0 %", "0 %"], Visible(router).QuerySelectorAll(".nutrient-row").Where(r => r.TextContent.Contains("Calorie %")).Select(r => r.QuerySelector(".nutrient-row__values")!.TextContent.Trim()));
     }
 
     [Fact]
@@ -378,6 +391,28 @@ public class LogJobTests
         }
     }
 
+    [Fact]
+    public async Task Edit_goals_reads_a_typed_dot_as_the_decimal_point_where_the_phone_writes_a_comma()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user);
+        using var _ = screen;
+        await OpenEditGoalsAsync(router);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            await Type(router, () => GoalInput(router, 2), "150.5");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        await Visible(router, ".header__save").ClickAsync(new());
+        Assert.Equal(150.5, (await screen.Get<ILogGoalService>().GetLogGoals(user.Username)).LookUp[NutrientType.Protein]);
+    }
+
     [Theory]
     [InlineData(6, "300", "Fiber cannot be greater than carbs.")]
     [InlineData(5, "300", "Add sugars cannot be greater than carbs.")]
@@ -393,6 +428,53 @@ public class LogJobTests
 
         Wait(router, () => Assert.Equal(message, Visible(router, ".goals-error").TextContent));
         Assert.Equal(100, (await screen.Get<IValtaVanService>().GetLogGoalsAsync())!.LookUp[ValtaVan.Models.FoodApi.NutrientType.Protein]);
+    }
+
+    [Fact]
+    public async Task Clearing_the_food_search_while_it_runs_keeps_the_history_and_drops_the_late_results()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var results = new TaskCompletionSource<TypeAheadResponse>();
+        var foods = new FoodSearch(results.Task);
+        var (screen, router) = await OpenLogTabAsync(user, foods);
+        using var _ = screen;
+        router.FindAll(".addfood-button")[0].Click();
+        Wait(router, () => router.Find("input[type=search]"));
+        await Type(router, () => router.Find("input[type=search]"), "egg");
+        await foods.Searched.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        await Visible(router, ".search button").ClickAsync(new());
+        results.SetResult(new TypeAheadResponse { Common = [new TypeAheadCommon { FoodName = "egg", ServingUnit = "large", ServingQty = 1 }] });
+        await router.InvokeAsync(() => { });
+        Assert.Contains("History", Visible(router).TextContent);
+        Assert.Empty(router.FindAll(".common-branded-row"));
+    }
+
+    [Fact]
+    public async Task A_food_search_that_fails_shows_the_error_message_and_the_app_goes_on()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        var (screen, router) = await OpenLogTabAsync(user, new FoodSearch(Task.FromException<TypeAheadResponse>(new HttpRequestException("No network"))));
+        using var _ = screen;
+        router.FindAll(".addfood-button")[0].Click();
+        Wait(router, () => router.Find("input[type=search]"));
+        await Type(router, () => router.Find("input[type=search]"), "egg");
+        Wait(router, () => Assert.Contains("Opps, looks like something went wrong.", router.Markup));
+    }
+
+    // The food search, answering every query with the given task; a food's own lookups are not used.
+    private sealed class FoodSearch(Task<TypeAheadResponse> answer) : INutritionixService
+    {
+        public TaskCompletionSource Searched { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public Task<TypeAheadResponse> SearchAsync(TypeAheadRequest request)
+        {
+            Searched.TrySetResult();
+            return answer;
+        }
+
+        public Task<FoodViewItem> GetCommonAsync(string name) => throw new NotSupportedException();
+        public Task<FoodViewItem> GetBrandedAsync(string nixItemId) => throw new NotSupportedException();
+        public Task<FoodViewItem> GetByUPCAsync(string upc) => throw new NotSupportedException();
     }
 
     [Fact]
