@@ -285,7 +285,7 @@ namespace ValtaVan.Mobile
         private MauiVersionNumber GetLocalVersion()
         {
             var version = AppInfo.Current.Version;
-            var platformType = PlatformType.Android;
+            var platformType = DeviceInfo.Platform == DevicePlatform.iOS ? PlatformType.iOS : PlatformType.Android;
 
             return new MauiVersionNumber { Major = version.Major, Minor = version.Minor, PlatformType = platformType };
         }
@@ -295,7 +295,7 @@ namespace ValtaVan.Mobile
             try
             {
                 var result = await _httpHelper.GetAsync<RemoteVersionResponse>("api/remoteversion");
-                return result!.AndroidVersion!;
+                return DeviceInfo.Platform == DevicePlatform.iOS ? result!.IosVersion! : result!.AndroidVersion!;
             }
             catch (Exception ex)
             {
