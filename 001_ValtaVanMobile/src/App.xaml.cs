@@ -80,9 +80,9 @@ namespace ValtaVan.Mobile
         {
             var window = base.CreateWindow(activationState);
 
-            window.Activated += async (s, e) => await Task.Run(async () => await OnScreenActivatedAsync()
+            window.Activated += (s, e) => _ = Task.Run(async () => await OnScreenActivatedAsync()
             .ConfigureAwait(false));
-            window.Resumed += async (s, e) => await Task.Run(async () => await OnScreenResumedAsync()
+            window.Resumed += (s, e) => _ = Task.Run(async () => await OnScreenResumedAsync()
             .ConfigureAwait(false));
 
             return window;

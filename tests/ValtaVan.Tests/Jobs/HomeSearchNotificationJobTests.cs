@@ -285,6 +285,25 @@ public class HomeSearchNotificationJobTests
         Assert.Equal(1800, (await screen.Get<IValtaVanService>().GetLogGoalsAsync()).LookUp[NutrientType.Calories]);
     }
 
+    // A resume that fails (here the notification check: the stand-in shows no page to read the feed) is logged,
+    // and the failure does not reach the main thread, where a phone would close the app.
+    [Fact]
+    public async Task A_failed_resume_is_logged_and_the_app_stays_open()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        using var screen = NewScreen();
+        await screen.StartSignedInAsync(user);
+        var window = OpenWindow(screen);
+
+        var unhandled = await UnhandledOnMainThreadAsync(async () =>
+        {
+            window.Dispatcher.Dispatch(() => ((IWindow)window).Resumed());
+            await WaitUntilAsync(() => Task.FromResult(TestApi.Printed($"From On Window Resumed ({user.Username}") == 1));
+        });
+
+        Assert.Empty(unhandled);
+    }
+
     [Theory]
     [InlineData("016000275270", "Cheerios")]
     [InlineData("000000000000", "The barcode scanned was not found in the food database.")]
@@ -354,6 +373,25 @@ public class HomeSearchNotificationJobTests
         router.WaitForAssertion(() => router.FindAll("div").Last(d => d.TextContent == "Scan").Click(), Slow);
         await WaitUntilAsync(() => Task.FromResult(screen.App.MainPage!.Navigation.ModalStack.Count == 1));
         return (ContentPage)screen.App.MainPage!.Navigation.ModalStack[0];
+    }
+
+    // What reached the phone's main thread unhandled (a phone closes the app there) while the action ran, and shortly after.
+    private static async Task<string> UnhandledOnMainThreadAsync(Func<Task> action)
+    {
+        var stderr = Console.Error;
+        using var errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            await action();
+            await Task.Delay(500);
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+
+        return string.Join("\n", errors.ToString().Split('\n').Where(l => l.Contains("unhandled exception")));
     }
 
     private static async Task WaitUntilAsync(Func<Task<bool>> condition)
