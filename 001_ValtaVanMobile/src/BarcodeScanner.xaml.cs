@@ -47,6 +47,11 @@ namespace ValtaVan.Mobile
 
         protected async void AndroidBarcodesDetected(object sender, ZXing.Net.Maui.BarcodeDetectionEventArgs e)
         {
+            if (!androidBarcodeView.IsDetecting)
+            {
+                return;
+            }
+
             androidBarcodeView.IsTorchOn = false;
             androidBarcodeView.IsDetecting = false;
 

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using Bunit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -14,6 +15,8 @@ using ValtaVan.Models.Permissions;
 using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Xunit;
+using ZXing.Net.Maui;
+using ZXing.Net.Maui.Controls;
 
 namespace ValtaVan.Tests.Jobs;
 
@@ -302,6 +305,33 @@ public class HomeSearchNotificationJobTests
         });
 
         Assert.Empty(unhandled);
+    }
+
+    // A camera reports a barcode on several frames before detecting stops: the scanner takes it once (taking it again
+    // would pop a modal page that is already gone, on the main thread, where a phone would close the app).
+    [Fact]
+    public async Task A_barcode_seen_on_consecutive_frames_is_taken_once()
+    {
+        using var screen = NewScreen();
+        var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync());
+        OpenWindow(screen);
+        var scanner = await OpenScannerAsync(screen, router);
+        var camera = ((Grid)scanner.Content).Children.OfType<CameraBarcodeReaderView>().Single();
+        var frames = (EventHandler<BarcodeDetectionEventArgs>)typeof(CameraBarcodeReaderView)
+            .GetField(nameof(CameraBarcodeReaderView.BarcodesDetected), BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(camera);
+
+        var unhandled = await UnhandledOnMainThreadAsync(async () =>
+        {
+            scanner.Dispatcher.Dispatch(() =>
+            {
+                frames(camera, new BarcodeDetectionEventArgs([new BarcodeResult("016000275270")]));
+                frames(camera, new BarcodeDetectionEventArgs([new BarcodeResult("016000275270")]));
+            });
+            router.WaitForAssertion(() => Assert.Contains("Cheerios", router.Markup), Slow);
+        });
+
+        Assert.Empty(unhandled);
+        Assert.Empty(screen.App.MainPage!.Navigation.ModalStack);
     }
 
     [Theory]
