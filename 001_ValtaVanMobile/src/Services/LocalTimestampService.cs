@@ -26,7 +26,7 @@ namespace ValtaVan.Mobile.Services
         public async Task<DateTime> GetLogDateFilterAsync()
         {
             var cachedItem = await _cacheItemDatabase.GetItemAsync("LogsDateFilter");
-            return cachedItem.TTL;
+            return cachedItem?.TTL ?? DateTime.MaxValue;
         }
 
         public async Task SetLogDateFilterAsync(DateTime dateFilter)

@@ -1,6 +1,8 @@
 using IElement = AngleSharp.Dom.IElement;
 using Bunit;
+using Microsoft.Extensions.DependencyInjection;
 using ValtaVan.Mobile;
+using ValtaVan.Mobile.Services.Interfaces;
 using ValtaVan.UILibrary.Components.UI.Footer;
 using ValtaVan.UILibrary.Services;
 using ValtaVan.UILibrary.Services.Interfaces;
@@ -493,6 +495,14 @@ public class LogJobTests
             Wait(router, () => router.FindAll(".calendar__item-container").First(d => d.TextContent.Trim() == "1").Click());
             Wait(router, () => Assert.Contains("almonds", LogBody(router)));
         }
+    }
+
+    // Before the logs are first synced (a fresh install) no day is kept on the phone: each is read from the server.
+    [Fact]
+    public async Task Before_the_first_log_sync_every_day_is_read_from_the_server()
+    {
+        using var mauiApp = TestPhone.CreateMauiApp();
+        Assert.Equal(DateTime.MaxValue, await mauiApp.Services.GetRequiredService<ILocalTimestampService>().GetLogDateFilterAsync());
     }
 
     // What is copied or imported from yesterday becomes today's own: changing it today leaves yesterday as it was.
