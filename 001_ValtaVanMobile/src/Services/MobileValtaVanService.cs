@@ -233,8 +233,11 @@ public class MobileValtaVanService : IValtaVanService
         };
 
         var savedRecipe = await _httpClientHelper.PostAsync<SavedRecipeRequest, RecipeHashItem>(savedRequest, "api/syncsavedrecipes/new");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
-        await _syncDatabase.UpsertItemAsync<RecipeHashItem>(id, TimestampType.Recipes, savedRecipe);
+        if (savedRecipe != null)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
+            await _syncDatabase.UpsertItemAsync<RecipeHashItem>(id, TimestampType.Recipes, savedRecipe);
+        }
     }
 
     public async Task<IReadOnlyList<RecipeViewItem>> GetDetailedRecipes()

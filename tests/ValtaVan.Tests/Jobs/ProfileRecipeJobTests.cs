@@ -317,6 +317,8 @@ public class ProfileRecipeJobTests
         Tap(app, ".header__back-button");
         Tap(app, ".recipe-photo", "Tart");
         Seen(app, $"Oops! Looks like {bob.Username} has deleted this recipe.");
+        await screen.Get<IValtaVanService>().SaveNewRecipeAsync(recipes[1].Id, bob.Username);
+        Assert.Equal("Pie", Assert.Single(await screen.Get<IValtaVanService>().GetOverviewRecipes()).Name);
     }
 
     [Fact]
