@@ -151,9 +151,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteIngredient(string foodId)
     {
         var diff = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{diff}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
-        await _syncDatabase.DeleteItemAsync(foodId);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{diff}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _syncDatabase.DeleteItemAsync(foodId);
+        }
     }
 
     #endregion Foods
@@ -396,9 +399,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteDayMealPlan(string id)
     {
         var diff = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{diff}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
-        await _syncDatabase.DeleteItemAsync(id);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{diff}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
+            await _syncDatabase.DeleteItemAsync(id);
+        }
     }
 
     #endregion Plans
@@ -593,9 +599,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteGroceryList(string id)
     {
         var timestamp = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncgroceries/{id}/{timestamp}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Groceries, timestamp);
-        await _syncDatabase.DeleteItemAsync(id);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncgroceries/{id}/{timestamp}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Groceries, timestamp);
+            await _syncDatabase.DeleteItemAsync(id);
+        }
     }
 
     #endregion Grocery Lists
