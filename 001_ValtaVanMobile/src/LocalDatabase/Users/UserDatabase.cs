@@ -106,13 +106,7 @@ public class UsersDatabase
                 FullName = user.FullName
             };
 
-            try
-            {
-                await db.InsertAsync(item);
-            }
-            catch (SQLiteException)
-            {
-            }
+            await db.InsertOrReplaceAsync(item);
         }
     }
 
