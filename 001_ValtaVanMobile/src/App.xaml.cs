@@ -80,9 +80,9 @@ namespace ValtaVan.Mobile
         {
             var window = base.CreateWindow(activationState);
 
-            window.Activated += async (s, e) => await Task.Run(async () => await OnScreenActivatedAsync()
+            window.Activated += (s, e) => _ = Task.Run(async () => await OnScreenActivatedAsync()
             .ConfigureAwait(false));
-            window.Resumed += async (s, e) => await Task.Run(async () => await OnScreenResumedAsync()
+            window.Resumed += (s, e) => _ = Task.Run(async () => await OnScreenResumedAsync()
             .ConfigureAwait(false));
 
             return window;
@@ -285,7 +285,7 @@ namespace ValtaVan.Mobile
         private MauiVersionNumber GetLocalVersion()
         {
             var version = AppInfo.Current.Version;
-            var platformType = PlatformType.Android;
+            var platformType = DeviceInfo.Platform == DevicePlatform.iOS ? PlatformType.iOS : PlatformType.Android;
 
             return new MauiVersionNumber { Major = version.Major, Minor = version.Minor, PlatformType = platformType };
         }
@@ -295,7 +295,7 @@ namespace ValtaVan.Mobile
             try
             {
                 var result = await _httpHelper.GetAsync<RemoteVersionResponse>("api/remoteversion");
-                return result!.AndroidVersion!;
+                return DeviceInfo.Platform == DevicePlatform.iOS ? result!.IosVersion! : result!.AndroidVersion!;
             }
             catch (Exception ex)
             {

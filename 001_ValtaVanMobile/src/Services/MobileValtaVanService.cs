@@ -151,9 +151,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteIngredient(string foodId)
     {
         var diff = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{diff}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
-        await _syncDatabase.DeleteItemAsync(foodId);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{diff}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _syncDatabase.DeleteItemAsync(foodId);
+        }
     }
 
     #endregion Foods
@@ -233,8 +236,11 @@ public class MobileValtaVanService : IValtaVanService
         };
 
         var savedRecipe = await _httpClientHelper.PostAsync<SavedRecipeRequest, RecipeHashItem>(savedRequest, "api/syncsavedrecipes/new");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
-        await _syncDatabase.UpsertItemAsync<RecipeHashItem>(id, TimestampType.Recipes, savedRecipe);
+        if (savedRecipe != null)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
+            await _syncDatabase.UpsertItemAsync<RecipeHashItem>(id, TimestampType.Recipes, savedRecipe);
+        }
     }
 
     public async Task<IReadOnlyList<RecipeViewItem>> GetDetailedRecipes()
@@ -393,9 +399,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteDayMealPlan(string id)
     {
         var diff = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{diff}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
-        await _syncDatabase.DeleteItemAsync(id);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{diff}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
+            await _syncDatabase.DeleteItemAsync(id);
+        }
     }
 
     #endregion Plans
@@ -590,9 +599,12 @@ public class MobileValtaVanService : IValtaVanService
     public async Task DeleteGroceryList(string id)
     {
         var timestamp = DateTime.UtcNow.ToUnixTimestamp();
-        await _httpClientHelper.HttpClient.DeleteAsync($"api/syncgroceries/{id}/{timestamp}");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Groceries, timestamp);
-        await _syncDatabase.DeleteItemAsync(id);
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncgroceries/{id}/{timestamp}");
+        if (response.IsSuccessStatusCode)
+        {
+            await _localTimestampService.SetTimestampAsync(TimestampType.Groceries, timestamp);
+            await _syncDatabase.DeleteItemAsync(id);
+        }
     }
 
     #endregion Grocery Lists

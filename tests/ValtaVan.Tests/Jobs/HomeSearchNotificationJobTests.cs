@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Reflection;
 using Bunit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,8 @@ using ValtaVan.Models.Permissions;
 using ValtaVan.UILibrary.Adapters;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Xunit;
+using ZXing.Net.Maui;
+using ZXing.Net.Maui.Controls;
 
 namespace ValtaVan.Tests.Jobs;
 
@@ -346,6 +349,52 @@ public class HomeSearchNotificationJobTests
         Assert.Equal(1800, (await screen.Get<IValtaVanService>().GetLogGoalsAsync()).LookUp[NutrientType.Calories]);
     }
 
+    // A resume that fails (here the notification check: the stand-in shows no page to read the feed) is logged,
+    // and the failure does not reach the main thread, where a phone would close the app.
+    [Fact]
+    public async Task A_failed_resume_is_logged_and_the_app_stays_open()
+    {
+        var user = await TestApi.CreateVerifiedUserAsync();
+        using var screen = NewScreen();
+        await screen.StartSignedInAsync(user);
+        var window = OpenWindow(screen);
+
+        var unhandled = await UnhandledOnMainThreadAsync(async () =>
+        {
+            window.Dispatcher.Dispatch(() => ((IWindow)window).Resumed());
+            await WaitUntilAsync(() => Task.FromResult(TestApi.Printed($"From On Window Resumed ({user.Username}") == 1));
+        });
+
+        Assert.Empty(unhandled);
+    }
+
+    // A camera reports a barcode on several frames before detecting stops: the scanner takes it once (taking it again
+    // would pop a modal page that is already gone, on the main thread, where a phone would close the app).
+    [Fact]
+    public async Task A_barcode_seen_on_consecutive_frames_is_taken_once()
+    {
+        using var screen = NewScreen();
+        var router = await screen.StartSignedInAsync(await TestApi.CreateVerifiedUserAsync());
+        OpenWindow(screen);
+        var scanner = await OpenScannerAsync(screen, router);
+        var camera = ((Grid)scanner.Content).Children.OfType<CameraBarcodeReaderView>().Single();
+        var frames = (EventHandler<BarcodeDetectionEventArgs>)typeof(CameraBarcodeReaderView)
+            .GetField(nameof(CameraBarcodeReaderView.BarcodesDetected), BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(camera);
+
+        var unhandled = await UnhandledOnMainThreadAsync(async () =>
+        {
+            scanner.Dispatcher.Dispatch(() =>
+            {
+                frames(camera, new BarcodeDetectionEventArgs([new BarcodeResult("016000275270")]));
+                frames(camera, new BarcodeDetectionEventArgs([new BarcodeResult("016000275270")]));
+            });
+            router.WaitForAssertion(() => Assert.Contains("Cheerios", router.Markup), Slow);
+        });
+
+        Assert.Empty(unhandled);
+        Assert.Empty(screen.App.MainPage!.Navigation.ModalStack);
+    }
+
     [Theory]
     [InlineData("016000275270", "Cheerios")]
     [InlineData("000000000000", "The barcode scanned was not found in the food database.")]
@@ -415,6 +464,25 @@ public class HomeSearchNotificationJobTests
         router.WaitForAssertion(() => router.FindAll("div").Last(d => d.TextContent == "Scan").Click(), Slow);
         await WaitUntilAsync(() => Task.FromResult(screen.App.MainPage!.Navigation.ModalStack.Count == 1));
         return (ContentPage)screen.App.MainPage!.Navigation.ModalStack[0];
+    }
+
+    // What reached the phone's main thread unhandled (a phone closes the app there) while the action ran, and shortly after.
+    private static async Task<string> UnhandledOnMainThreadAsync(Func<Task> action)
+    {
+        var stderr = Console.Error;
+        using var errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            await action();
+            await Task.Delay(500);
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
+
+        return string.Join("\n", errors.ToString().Split('\n').Where(l => l.Contains("unhandled exception")));
     }
 
     private static async Task WaitUntilAsync(Func<Task<bool>> condition)
