@@ -59,7 +59,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
             // containers and their page state stay alive.
             builder.AddAttribute(1, "hidden", _tabType != TabType.Home);
             builder.OpenComponent<PageStackContainer>(2);
-            builder.AddAttribute(3, "TabType", (object)TabType.Home);
+            builder.AddAttribute(3, "TabType", TabType.Home);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(4, "\r\n");
@@ -67,7 +67,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
             builder.OpenElement(5, "div");
             builder.AddAttribute(6, "hidden", _tabType != TabType.Search);
             builder.OpenComponent<PageStackContainer>(7);
-            builder.AddAttribute(8, "TabType", (object)TabType.Search);
+            builder.AddAttribute(8, "TabType", TabType.Search);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(9, "\r\n");
@@ -75,7 +75,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
             builder.OpenElement(10, "div");
             builder.AddAttribute(11, "hidden", _tabType != TabType.Log);
             builder.OpenComponent<PageStackContainer>(12);
-            builder.AddAttribute(13, "TabType", (object)TabType.Log);
+            builder.AddAttribute(13, "TabType", TabType.Log);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(14, "\r\n");
@@ -83,7 +83,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
             builder.OpenElement(15, "div");
             builder.AddAttribute(16, "hidden", _tabType != TabType.Groceries);
             builder.OpenComponent<PageStackContainer>(17);
-            builder.AddAttribute(18, "TabType", (object)TabType.Groceries);
+            builder.AddAttribute(18, "TabType", TabType.Groceries);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(19, "\r\n");
@@ -91,7 +91,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
             builder.OpenElement(20, "div");
             builder.AddAttribute(21, "hidden", _tabType != TabType.Profile);
             builder.OpenComponent<PageStackContainer>(22);
-            builder.AddAttribute(23, "TabType", (object)TabType.Profile);
+            builder.AddAttribute(23, "TabType", TabType.Profile);
             builder.CloseComponent();
             builder.CloseElement();
         }
