@@ -66,10 +66,10 @@ namespace ValtaVan.UILibrary.Components.Landing
             builder.AddMarkupContent(3, "<img src=\"_content/ValtaVan.UILibrary/images/valtavansplash.svg\" alt=\"Logo\" b-aa5n79ex3j>\r\n\r\n    ");
 
             builder.OpenComponent<LoginInput>(4);
-            builder.AddAttribute(5, "Placeholder", (object)"Email");
-            builder.AddAttribute(6, "IsEmail", (object)true);
-            builder.AddAttribute(7, "Id", (object)"emailInput");
-            builder.AddAttribute(8, "InputValue", (object)_email);
+            builder.AddAttribute(5, "Placeholder", "Email");
+            builder.AddAttribute(6, "IsEmail", true);
+            builder.AddAttribute(7, "Id", "emailInput");
+            builder.AddAttribute(8, "InputValue", _email);
             // Each change flows back through InputValueChanged into _email, and the next render
             // passes it back as InputValue, giving a two-way binding.
             builder.AddAttribute(9, "InputValueChanged", EventCallback.Factory.Create<string>(this, value => _email = value));
@@ -77,10 +77,10 @@ namespace ValtaVan.UILibrary.Components.Landing
             builder.AddMarkupContent(10, "\r\n    ");
 
             builder.OpenComponent<LoginInput>(11);
-            builder.AddAttribute(12, "Placeholder", (object)"Password");
-            builder.AddAttribute(13, "IsPassword", (object)true);
-            builder.AddAttribute(14, "Id", (object)"passwordInput");
-            builder.AddAttribute(15, "InputValue", (object)_password);
+            builder.AddAttribute(12, "Placeholder", "Password");
+            builder.AddAttribute(13, "IsPassword", true);
+            builder.AddAttribute(14, "Id", "passwordInput");
+            builder.AddAttribute(15, "InputValue", _password);
             builder.AddAttribute(16, "InputValueChanged", EventCallback.Factory.Create<string>(this, value => _password = value));
             builder.CloseComponent();
 
@@ -133,8 +133,8 @@ namespace ValtaVan.UILibrary.Components.Landing
             builder.AddMarkupContent(42, "\r\n\r\n");
 
             builder.OpenComponent<ConfirmationModal>(43);
-            builder.AddAttribute(44, "ApplyButtonName", (object)"Resend");
-            builder.AddAttribute(45, "DenyButtonName", (object)"Cancel");
+            builder.AddAttribute(44, "ApplyButtonName", "Resend");
+            builder.AddAttribute(45, "DenyButtonName", "Cancel");
             builder.AddAttribute(46, "OnApply", EventCallback.Factory.Create(this, ResendVerificationLink));
             // Stores the rendered modal instance so BeginLogin can open it with the
             // unverified-account prompt.
