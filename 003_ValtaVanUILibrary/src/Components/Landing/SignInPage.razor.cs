@@ -24,7 +24,7 @@ namespace ValtaVan.UILibrary.Components.Landing
         [Inject] private CustomStateProvider StateProvider { get; set; }
         [Inject] private IUserManagementService UserManagementService { get;set; }
         [Inject] private IAuthService _authService { get; set; }
-        [Inject] private IDataSyncService _dateSyncService { get; set; }
+        [Inject] private IDataSyncService _dataSyncService { get; set; }
         [Inject] private IStateService _stateService { get; set; }
         [Inject] private MauiMessenger _mauiMessenger { get; set; }
         [Inject] private ISignInStackService _signInStackService { get; set; }
@@ -216,7 +216,7 @@ namespace ValtaVan.UILibrary.Components.Landing
             await UserManagementService.UpdateUserAsync();
             // The sync task is stored on the shared messenger without being awaited; HomeStack
             // awaits it after its first render to read the timestamp and version data.
-            _mauiMessenger.TimestampTask = _dateSyncService.Initialize();
+            _mauiMessenger.TimestampTask = _dataSyncService.Initialize();
             _signInStackService.ClearStackCache();
             // The root route is where HomeStack is mounted.
             _navManager.NavigateTo("", false, false);
