@@ -144,8 +144,7 @@ namespace ValtaVan.UILibrary.Components.HomeFeed
         {
             // The username and stream token used below both come from the claims of the cascaded
             // authentication state.
-            ClaimsPrincipal newUser = (await AuthenticationState).User;
-            _authInfo = newUser.Claims.ToUser();
+            _authInfo = (await AuthenticationState).User.Claims.ToUser();
             _jsRef = DotNetObjectReference.Create(this);
             // The JS side receives _jsRef here, which is how later stream events reach
             // OnNotificationEvent.
