@@ -43,7 +43,7 @@ public partial class SearchPage : ComponentBase, IAsyncDisposable
 
     private IJSObjectReference _scrollModule = null!;
 
-    private (string tag, string _selectedTag) _tagInfo = ("all", "All");
+    private (string tag, string selectedTag) _tagInfo = ("all", "All");
 
     private IReadOnlyList<FeedItem> _feedItems = Array.Empty<FeedItem>();
 
@@ -200,7 +200,7 @@ public partial class SearchPage : ComponentBase, IAsyncDisposable
         _isLoading = false;
     }
 
-    private (string tag, string _selectedTag) GetTagSelectionInfo(DietCheckboxItem dietSelected, FoodCategoryCheckboxItem categorySelected)
+    private (string tag, string selectedTag) GetTagSelectionInfo(DietCheckboxItem dietSelected, FoodCategoryCheckboxItem categorySelected)
     {
         string tag;
 
