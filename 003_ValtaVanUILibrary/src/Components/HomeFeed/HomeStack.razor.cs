@@ -26,7 +26,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
-using System.Security.Claims;
 using ValtaVan.UILibrary.Components.Profile;
 
 namespace ValtaVan.UILibrary.Components.HomeFeed
