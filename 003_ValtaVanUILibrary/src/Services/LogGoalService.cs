@@ -22,9 +22,9 @@ namespace ValtaVan.UILibrary.Services
                 return logGoals;
             }
 
-            var videoDetails = fromOtherUser ? await _valtaVanService.GetReadOnlyLogGoalsAsync(username) : await _valtaVanService.GetLogGoalsAsync();
-            _logGoalLookup[username] = videoDetails;
-            return videoDetails;
+            var goals = fromOtherUser ? await _valtaVanService.GetReadOnlyLogGoalsAsync(username) : await _valtaVanService.GetLogGoalsAsync();
+            _logGoalLookup[username] = goals;
+            return goals;
         }
 
         public async Task SetLogGoals(string username, LogGoals logGoals)
