@@ -36,7 +36,7 @@ public class StateService : IStateService, IDisposable
     /// </summary>
     private IDictionary<string, (RecipeViewItem recipe, DateTime expires)> _recipeLookup = new Dictionary<string, (RecipeViewItem recipe, DateTime expires)>();
 
-    private IDictionary<string, (DayMealPlanViewItem plan, DateTime expires)> _planLookup = new Dictionary<string, (DayMealPlanViewItem recipe, DateTime expires)>();
+    private IDictionary<string, (DayMealPlanViewItem plan, DateTime expires)> _planLookup = new Dictionary<string, (DayMealPlanViewItem plan, DateTime expires)>();
 
     /// <summary>
     /// Expires starts at DateTime.MinValue, so the first read always finds the cache stale and
@@ -76,7 +76,7 @@ public class StateService : IStateService, IDisposable
         _notifications = new List<NotificationGroup>();
         _isNotificationEnd = false;
         _recipeLookup = new Dictionary<string, (RecipeViewItem recipe, DateTime expires)>();
-        _planLookup = new Dictionary<string, (DayMealPlanViewItem recipe, DateTime expires)>();
+        _planLookup = new Dictionary<string, (DayMealPlanViewItem plan, DateTime expires)>();
 
         _homeFeedCache = new FeedCache {
             PagIds = new HashSet<string>(),
