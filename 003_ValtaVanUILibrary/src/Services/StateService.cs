@@ -65,7 +65,7 @@ public class StateService : IStateService, IDisposable
         _valtaVanService = valtaVanService;
     }
 
-    private void OnNewNotification(NotificationItem feedItem)
+    private void OnNewNotification(NotificationItem notification)
     {
         _notifications = new List<NotificationGroup>();
         _isNotificationEnd = false;
