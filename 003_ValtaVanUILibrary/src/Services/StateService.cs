@@ -143,10 +143,8 @@ public class StateService : IStateService, IDisposable
 
     public async Task<(IReadOnlyList<FeedItem> items, bool isEnd)> GetHomeFeedItemsAsync(IJSRuntime jsRuntime, string username, int count, string lastId = "")
     {
-        var results = await GetCacheFeedItems(_homeFeedCache, count, lastId,
+        return await GetCacheFeedItems(_homeFeedCache, count, lastId,
             () => GetStreamAdapter.GetActivitiesFromHomeFeed(jsRuntime, username, count, lastId));
-
-        return results;
     }
 
     public async Task<(IReadOnlyList<FeedItem> items, bool isEnd)> GetTagFeedItemsAsync(IJSRuntime jsRuntime, string tag, int count, string lastId = "")
