@@ -45,9 +45,9 @@ namespace ValtaVan.UILibrary.Models
         private IDictionary<NutrientType, double?> GenerateTotalNutrients()
         {
             IDictionary<NutrientType, double?> output = new Dictionary<NutrientType, double?>();
-            foreach (var add in Ingredients)
+            foreach (var ingredient in Ingredients)
             {
-                var lookUp = add.NutrientLookUp;
+                var lookUp = ingredient.NutrientLookUp;
                 foreach (NutrientType n in Enum.GetValues(typeof(NutrientType)).Cast<NutrientType>().Distinct())
                 {
                     if(lookUp.TryGetValue(n, out var newValue)&& newValue.HasValue)
