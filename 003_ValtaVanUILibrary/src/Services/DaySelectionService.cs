@@ -12,7 +12,7 @@ namespace ValtaVan.UILibrary.Services
         private DateTime? _daySelected;
         private string _usernameSelected;
         private string _fullNameSelected;
-        private NutritionHeaderPositionType _headerPositionType;
+        private NutritionHeaderPositionType _planHeaderPositionType;
         private NutritionHeaderPositionType _recipeHeaderPositionType;
         private LogPermissions _userPermissions;
 
@@ -64,11 +64,11 @@ namespace ValtaVan.UILibrary.Services
         {
             get
             {
-                return _headerPositionType;
+                return _planHeaderPositionType;
             }
             set
             {
-                _headerPositionType = value;
+                _planHeaderPositionType = value;
             }
         }
         public NutritionHeaderPositionType RecipeHeaderPosition
@@ -111,7 +111,7 @@ namespace ValtaVan.UILibrary.Services
         public void DeleteAllCache()
         {
             _loadedPlans = new Dictionary<string, DayMealPlanViewItem>();
-            _headerPositionType = default;
+            _planHeaderPositionType = default;
             _recipeHeaderPositionType = default;
             _usernameSelected = null;
             _fullNameSelected = null;
