@@ -12,19 +12,19 @@ namespace ValtaVan.UILibrary.Extensions
             var rounded = Math.Round(num, 3);
 
             double decimalNumber = rounded.ToString(CultureInfo.InvariantCulture).Contains('.') ? Clean(rounded) : 0;
-            var remainder = Math.Truncate(rounded);
+            var wholeNumber = Math.Truncate(rounded);
 
             var fraction = Fractions.FirstOrDefault(p => Math.Round(p.Value, 3) == decimalNumber);
 
             if (fraction.Key != null)
             {
-                if (remainder != 0)
-                    return $"{remainder} {fraction.Key}";
+                if (wholeNumber != 0)
+                    return $"{wholeNumber} {fraction.Key}";
                 else
                     return fraction.Key;
             }
             else
-                return decimalNumber != 0 ? num.ToString() : remainder.ToString();
+                return decimalNumber != 0 ? num.ToString() : wholeNumber.ToString();
         }
 
         private static double Clean(double num)
