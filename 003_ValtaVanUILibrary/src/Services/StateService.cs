@@ -36,7 +36,7 @@ public class StateService : IStateService, IDisposable
     /// </summary>
     private IDictionary<string, (RecipeViewItem recipe, DateTime expires)> _recipeLookup = new Dictionary<string, (RecipeViewItem recipe, DateTime expires)>();
 
-    private IDictionary<string, (DayMealPlanViewItem plan, DateTime expires)> _planLookup = new Dictionary<string, (DayMealPlanViewItem recipe, DateTime expires)>();
+    private IDictionary<string, (DayMealPlanViewItem plan, DateTime expires)> _planLookup = new Dictionary<string, (DayMealPlanViewItem plan, DateTime expires)>();
 
     /// <summary>
     /// Expires starts at DateTime.MinValue, so the first read always finds the cache stale and
@@ -65,7 +65,7 @@ public class StateService : IStateService, IDisposable
         _valtaVanService = valtaVanService;
     }
 
-    private void OnNewNotification(NotificationItem feedItem)
+    private void OnNewNotification(NotificationItem notification)
     {
         _notifications = new List<NotificationGroup>();
         _isNotificationEnd = false;
@@ -76,7 +76,7 @@ public class StateService : IStateService, IDisposable
         _notifications = new List<NotificationGroup>();
         _isNotificationEnd = false;
         _recipeLookup = new Dictionary<string, (RecipeViewItem recipe, DateTime expires)>();
-        _planLookup = new Dictionary<string, (DayMealPlanViewItem recipe, DateTime expires)>();
+        _planLookup = new Dictionary<string, (DayMealPlanViewItem plan, DateTime expires)>();
 
         _homeFeedCache = new FeedCache {
             PagIds = new HashSet<string>(),
@@ -143,10 +143,8 @@ public class StateService : IStateService, IDisposable
 
     public async Task<(IReadOnlyList<FeedItem> items, bool isEnd)> GetHomeFeedItemsAsync(IJSRuntime jsRuntime, string username, int count, string lastId = "")
     {
-        var results = await GetCacheFeedItems(_homeFeedCache, count, lastId,
+        return await GetCacheFeedItems(_homeFeedCache, count, lastId,
             () => GetStreamAdapter.GetActivitiesFromHomeFeed(jsRuntime, username, count, lastId));
-
-        return results;
     }
 
     public async Task<(IReadOnlyList<FeedItem> items, bool isEnd)> GetTagFeedItemsAsync(IJSRuntime jsRuntime, string tag, int count, string lastId = "")
