@@ -348,7 +348,7 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
                     builder.AddAttribute(83, "OnRowSelect", EventCallback.Factory.Create(this, () => RecipeRowSelected(recipe)));
                     builder.AddAttribute(84, "RecipeId", recipe.Id);
                     builder.AddAttribute(85, "Name", recipe.Name);
-                    builder.AddAttribute(86, "Servings", (object)(double?)recipe.Servings);
+                    builder.AddAttribute(86, "Servings", (double?)recipe.Servings);
                     builder.CloseComponent();
                 }
             }

@@ -58,7 +58,7 @@ namespace ValtaVan.UILibrary.Components.UI
             builder.AddAttribute(15, ScopeId);
             // The nullable double is boxed and rendered through its string form, so 2.5 shows as
             // "2.5", followed by a space and the unit.
-            builder.AddContent(16, (object)NutrientValue);
+            builder.AddContent(16, NutrientValue);
             builder.AddContent(17, " ");
             builder.AddContent(18, UnitOfMeasure);
             builder.CloseElement();
