@@ -776,9 +776,9 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
     /// </summary>
     private async Task CloseMyFoodsOverview()
     {
-        var _ingredients = await _valtaVanService.GetAllFoods();
+        var ingredients = await _valtaVanService.GetAllFoods();
 
-        _myIngredients = _ingredients.OrderByDescending(f => f.Created).ToArray();
+        _myIngredients = ingredients.OrderByDescending(f => f.Created).ToArray();
 
         // Empty text keeps every food, newest Created first. Otherwise a food matches when its
         // trimmed, lowercased DisplayText contains the trimmed, lowercased search text: " Oat "
