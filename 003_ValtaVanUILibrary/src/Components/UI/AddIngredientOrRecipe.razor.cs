@@ -348,7 +348,7 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
                     builder.AddAttribute(83, "OnRowSelect", EventCallback.Factory.Create(this, () => RecipeRowSelected(recipe)));
                     builder.AddAttribute(84, "RecipeId", recipe.Id);
                     builder.AddAttribute(85, "Name", recipe.Name);
-                    builder.AddAttribute(86, "Servings", (object)(double?)recipe.Servings);
+                    builder.AddAttribute(86, "Servings", (double?)recipe.Servings);
                     builder.CloseComponent();
                 }
             }
@@ -776,9 +776,9 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
     /// </summary>
     private async Task CloseMyFoodsOverview()
     {
-        var _ingredients = await _valtaVanService.GetAllFoods();
+        var ingredients = await _valtaVanService.GetAllFoods();
 
-        _myIngredients = _ingredients.OrderByDescending(f => f.Created).ToArray();
+        _myIngredients = ingredients.OrderByDescending(f => f.Created).ToArray();
 
         // Empty text keeps every food, newest Created first. Otherwise a food matches when its
         // trimmed, lowercased DisplayText contains the trimmed, lowercased search text: " Oat "
