@@ -412,17 +412,17 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private DateTime[] GetWeekDays(DateTime date)
         {
-            var daysSinceSunday = ((int)date.DayOfWeek - 1 + 7) % 7;
-            var sunday = date.AddDays(-daysSinceSunday);
+            var daysSinceMonday = ((int)date.DayOfWeek - 1 + 7) % 7;
+            var monday = date.AddDays(-daysSinceMonday);
             return new DateTime[]
             {
-                sunday,
-                sunday.AddDays(1),
-                sunday.AddDays(2),
-                sunday.AddDays(3),
-                sunday.AddDays(4),
-                sunday.AddDays(5),
-                sunday.AddDays(6),
+                monday,
+                monday.AddDays(1),
+                monday.AddDays(2),
+                monday.AddDays(3),
+                monday.AddDays(4),
+                monday.AddDays(5),
+                monday.AddDays(6),
             };
         }
 
