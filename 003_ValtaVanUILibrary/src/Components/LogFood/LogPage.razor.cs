@@ -515,9 +515,8 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             _selectedMeal = meal;
-            bool pushPage = true;
             var newParameters = AddIngredientOrRecipe.GetParameters(
-                showRecipesTab: pushPage,
+                showRecipesTab: true,
                 onClose: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
                 onAddFood: EventCallback.Factory.Create<FoodViewItem>(this, SaveSearchToAdd),
                 onAddRecipe: EventCallback.Factory.Create<RecipeServingsAmountViewItem>(this, SaveSearchToAdd),
