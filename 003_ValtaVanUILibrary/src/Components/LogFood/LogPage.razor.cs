@@ -564,12 +564,12 @@ namespace ValtaVan.UILibrary.Components.LogFood
             var recipes = _selectedMeal!.Recipes.ToList();
 
             var existingSameRecipes = new List<RecipeServingsAmountViewItem>();
-            foreach (var ingredient in recipes)
+            foreach (var recipe in recipes)
             {
-                if (ingredient.Id == recipeToAdd.Id)
+                if (recipe.Id == recipeToAdd.Id)
                 {
-                    recipeToAdd.Servings += ingredient.Servings;
-                    existingSameRecipes.Add(ingredient);
+                    recipeToAdd.Servings += recipe.Servings;
+                    existingSameRecipes.Add(recipe);
                 }
             }
 
@@ -932,12 +932,12 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 var recipes = existingMeal.Recipes.ToList();
 
                 var existingSameRecipes = new List<RecipeServingsAmountViewItem>();
-                foreach (var ingredient in recipes)
+                foreach (var recipe in recipes)
                 {
-                    if (ingredient.Id == recipeToAdd.Id)
+                    if (recipe.Id == recipeToAdd.Id)
                     {
-                        recipeToAdd.Servings += ingredient.Servings;
-                        existingSameRecipes.Add(ingredient);
+                        recipeToAdd.Servings += recipe.Servings;
+                        existingSameRecipes.Add(recipe);
                     }
                 }
 
