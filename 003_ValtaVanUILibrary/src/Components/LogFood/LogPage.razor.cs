@@ -642,9 +642,9 @@ namespace ValtaVan.UILibrary.Components.LogFood
         private async Task GenerateNewGroceryListAsync(DateTime[] selectedDays)
         {
             var plansForGroceries = new List<PlanSelected>();
-            foreach (var s in selectedDays)
+            foreach (var day in selectedDays)
             {
-                var plan = await _foodLoggerService.GetDayLogInfo(s);
+                var plan = await _foodLoggerService.GetDayLogInfo(day);
                 plansForGroceries.Add(new PlanSelected
                 {
                     Amount = 1,
