@@ -823,10 +823,10 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             _mauiMessenger.ClickEffect();
-            var ing = meal.Ingredients.ToList();
-            var i = ing.First(i => i.UiId == id);
-            ing.Remove(i);
-            meal.Ingredients = ing;
+            var ingredients = meal.Ingredients.ToList();
+            var ingredient = ingredients.First(i => i.UiId == id);
+            ingredients.Remove(ingredient);
+            meal.Ingredients = ingredients;
             _nutrientLookup = _plan.NutrientLookUp;
             await _foodLoggerService.SaveDayLogInfo(_date, _plan);
         }
