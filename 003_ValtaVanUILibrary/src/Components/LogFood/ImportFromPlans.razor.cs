@@ -42,9 +42,9 @@ public partial class ImportFromPlans
     /// nameof, so renaming either property keeps them in step.
     /// </summary>
     public static Dictionary<string, object?> GetParameters(EventCallback onBack,
-                                                            EventCallback<DayMealPlanViewItem> onImportData)
+                                                            EventCallback<DayMealPlanViewItem> onImportFromProfile)
         => new() { { nameof(OnBack), onBack },
-                   { nameof(OnImportFromProfile), onImportData } };
+                   { nameof(OnImportFromProfile), onImportFromProfile } };
 
     private async Task OnImport(DayMealPlanViewItem plan)
     {

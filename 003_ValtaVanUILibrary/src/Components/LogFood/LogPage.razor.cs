@@ -684,7 +684,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             var newParameters = ImportFromPlans.GetParameters(
-                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportData: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportFromProfile: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
 
             _pageStackService.PushPage<ImportFromPlans>(newParameters);
 
