@@ -10,7 +10,6 @@ using ValtaVan.UILibrary.Extensions;
 using ValtaVan.UILibrary.Models;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
-using static ValtaVan.UILibrary.Components.UI.Header.NavBackHeader;
 
 namespace ValtaVan.UILibrary.Components.LogFood;
 public partial class ImportFromPlans
