@@ -64,7 +64,7 @@ public partial class DateSelectorMonth
         var listOfDates = new List<DateTime>();
         var firstMonthDate = new DateTime(dateInput.Year, dateInput.Month, 1);
 
-        int daysToAdd = (int)firstMonthDate.DayOfWeek == 0 ? 6 : (int)firstMonthDate.DayOfWeek - 1;
+        int daysToAdd = firstMonthDate.DayOfWeek == DayOfWeek.Sunday ? 6 : (int)firstMonthDate.DayOfWeek - 1;
         for (int i = daysToAdd; i > 0; i--)
         {
             listOfDates.Add(DateTime.MinValue);

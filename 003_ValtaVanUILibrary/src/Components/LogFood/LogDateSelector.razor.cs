@@ -60,7 +60,7 @@ public partial class LogDateSelector
         DateTime firstDayOfMonth = new(dateInput.Year, dateInput.Month, 1);
 
         // Add placeholder dates for days of the week leading up to the first day of the month
-        for (int i = (int)firstDayOfMonth.DayOfWeek == 0 ? 6 : (int)firstDayOfMonth.DayOfWeek - 1; i > 0; i--)
+        for (int i = firstDayOfMonth.DayOfWeek == DayOfWeek.Sunday ? 6 : (int)firstDayOfMonth.DayOfWeek - 1; i > 0; i--)
         {
             dates.Add(DateTime.MinValue);
         }
