@@ -71,8 +71,8 @@ public partial class DateMultiSelectorMonth
         var days = new List<DateTime>();
         var firstDayOfTheMonth = new DateTime(dateInput.Year, dateInput.Month, 1);
 
-        var i = firstDayOfTheMonth.DayOfWeek == DayOfWeek.Sunday ? 6 : (int)firstDayOfTheMonth.DayOfWeek - 1;
-        for (var day = i; day > 0; day--)
+        var daysToAdd = firstDayOfTheMonth.DayOfWeek == DayOfWeek.Sunday ? 6 : (int)firstDayOfTheMonth.DayOfWeek - 1;
+        for (var day = daysToAdd; day > 0; day--)
             days.Add(DateTime.MinValue);
 
         // Populate the list with all days in the month
