@@ -30,7 +30,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<NavBackHeader>(0);
-            builder.AddAttribute(1, "OnBack", EventCallback.Factory.Create(this, CloseImportFromDate));
+            builder.AddAttribute(1, "OnBack", EventCallback.Factory.Create(this, CloseAddNewUser));
             builder.AddAttribute(2, "Title", "Share Logs With Friends");
             builder.AddAttribute(3, "ChildContent", (RenderFragment)BuildSearchContent);
             builder.CloseComponent();
@@ -126,11 +126,11 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private async Task GrantUserLogPermissions(string username)
         {
-            CloseImportFromDate();
+            CloseAddNewUser();
             await OnChange.InvokeAsync(username);
         }
 
-        private void CloseImportFromDate()
+        private void CloseAddNewUser()
         {
             _pageStackService.PopPage();
         }
