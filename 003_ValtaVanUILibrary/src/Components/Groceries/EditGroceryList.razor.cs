@@ -404,8 +404,8 @@ public class EditGroceryList : ComponentBase
         _showFriendSelector = true;
         if (_friends == null)
         {
-            ValtaVanUser _valtavanUser = (await AuthenticationState).User.Claims.ToUser();
-            _friends = await _getStreamService.GetFollowingAsync(_valtavanUser.Username, 0);
+            ValtaVanUser user = (await AuthenticationState).User.Claims.ToUser();
+            _friends = await _getStreamService.GetFollowingAsync(user.Username, 0);
         }
     }
     private void CloseFriendSelector()
