@@ -436,7 +436,7 @@ public class EditGroceryList : ComponentBase
         }
 
         _groceryList.Name = editName;
-        CloseEditPlanName();
+        CloseEditNameModal();
     }
     protected void OpenEditNameModal()
     {
@@ -445,7 +445,7 @@ public class EditGroceryList : ComponentBase
         _showEditNameModal = true;
     }
 
-    protected void CloseEditPlanName()
+    protected void CloseEditNameModal()
     {
         _showEditNameModal = false;
     }
