@@ -326,10 +326,10 @@ public class EditGroceryList : ComponentBase
     private void SelectFromDays()
     {
         Dictionary<string, object> parameters = DateMultiSelectorMonth.GetParameters(
-            EventCallback.Factory.Create(this, (Action)(() =>
+            EventCallback.Factory.Create(this, () =>
             {
                 MainLayout.ShowNav = true;
-            })),
+            }),
             EventCallback.Factory.Create<DateTime[]>(this, AddGroceriesToListAsync), null);
 
         _pageStackService.PushPage<DateMultiSelectorMonth>(parameters);
@@ -361,10 +361,10 @@ public class EditGroceryList : ComponentBase
     private void OpenRecipeSelector()
     {
         Dictionary<string, object> parameters = RecipeSelector.GetParameters(
-            EventCallback.Factory.Create(this, (Action)(() =>
+            EventCallback.Factory.Create(this, () =>
             {
                 MainLayout.ShowNav = true;
-            })),
+            }),
             EventCallback.Factory.Create<RecipeViewItem>(this, OnRecipeSelected)
         );
         _pageStackService.PushPage<RecipeSelector>(parameters);
