@@ -149,8 +149,8 @@ namespace ValtaVan.UILibrary.Components.Groceries
         private async Task DeleteGroceryListAsync(string id)
         {
             await _valtavanService.DeleteGroceryList(id);
-            var page = groceryLists.First(i => i.Id == id);
-            groceryLists.Remove(page);
+            var groceryList = groceryLists.First(i => i.Id == id);
+            groceryLists.Remove(groceryList);
         }
     }
 }
