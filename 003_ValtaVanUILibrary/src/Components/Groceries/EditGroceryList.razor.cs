@@ -326,10 +326,10 @@ public class EditGroceryList : ComponentBase
     private void SelectFromDays()
     {
         Dictionary<string, object> parameters = DateMultiSelectorMonth.GetParameters(
-            EventCallback.Factory.Create(this, (Action)(() =>
+            EventCallback.Factory.Create(this, () =>
             {
                 MainLayout.ShowNav = true;
-            })),
+            }),
             EventCallback.Factory.Create<DateTime[]>(this, AddGroceriesToListAsync), null);
 
         _pageStackService.PushPage<DateMultiSelectorMonth>(parameters);
@@ -361,10 +361,10 @@ public class EditGroceryList : ComponentBase
     private void OpenRecipeSelector()
     {
         Dictionary<string, object> parameters = RecipeSelector.GetParameters(
-            EventCallback.Factory.Create(this, (Action)(() =>
+            EventCallback.Factory.Create(this, () =>
             {
                 MainLayout.ShowNav = true;
-            })),
+            }),
             EventCallback.Factory.Create<RecipeViewItem>(this, OnRecipeSelected)
         );
         _pageStackService.PushPage<RecipeSelector>(parameters);
@@ -404,8 +404,8 @@ public class EditGroceryList : ComponentBase
         _showFriendSelector = true;
         if (_friends == null)
         {
-            ValtaVanUser _valtavanUser = (await AuthenticationState).User.Claims.ToUser();
-            _friends = await _getStreamService.GetFollowingAsync(_valtavanUser.Username, 0);
+            ValtaVanUser user = (await AuthenticationState).User.Claims.ToUser();
+            _friends = await _getStreamService.GetFollowingAsync(user.Username, 0);
         }
     }
     private void CloseFriendSelector()
@@ -436,7 +436,7 @@ public class EditGroceryList : ComponentBase
         }
 
         _groceryList.Name = editName;
-        CloseEditPlanName();
+        CloseEditNameModal();
     }
     protected void OpenEditNameModal()
     {
@@ -445,7 +445,7 @@ public class EditGroceryList : ComponentBase
         _showEditNameModal = true;
     }
 
-    protected void CloseEditPlanName()
+    protected void CloseEditNameModal()
     {
         _showEditNameModal = false;
     }

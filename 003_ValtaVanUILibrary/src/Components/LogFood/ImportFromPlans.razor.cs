@@ -10,7 +10,6 @@ using ValtaVan.UILibrary.Extensions;
 using ValtaVan.UILibrary.Models;
 using ValtaVan.UILibrary.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
-using static ValtaVan.UILibrary.Components.UI.Header.NavBackHeader;
 
 namespace ValtaVan.UILibrary.Components.LogFood;
 public partial class ImportFromPlans
@@ -42,9 +41,9 @@ public partial class ImportFromPlans
     /// nameof, so renaming either property keeps them in step.
     /// </summary>
     public static Dictionary<string, object?> GetParameters(EventCallback onBack,
-                                                            EventCallback<DayMealPlanViewItem> onImportData)
+                                                            EventCallback<DayMealPlanViewItem> onImportFromProfile)
         => new() { { nameof(OnBack), onBack },
-                   { nameof(OnImportFromProfile), onImportData } };
+                   { nameof(OnImportFromProfile), onImportFromProfile } };
 
     private async Task OnImport(DayMealPlanViewItem plan)
     {

@@ -412,17 +412,17 @@ namespace ValtaVan.UILibrary.Components.LogFood
 
         private DateTime[] GetWeekDays(DateTime date)
         {
-            var daysSinceSunday = ((int)date.DayOfWeek - 1 + 7) % 7;
-            var sunday = date.AddDays(-daysSinceSunday);
+            var daysSinceMonday = ((int)date.DayOfWeek - 1 + 7) % 7;
+            var monday = date.AddDays(-daysSinceMonday);
             return new DateTime[]
             {
-                sunday,
-                sunday.AddDays(1),
-                sunday.AddDays(2),
-                sunday.AddDays(3),
-                sunday.AddDays(4),
-                sunday.AddDays(5),
-                sunday.AddDays(6),
+                monday,
+                monday.AddDays(1),
+                monday.AddDays(2),
+                monday.AddDays(3),
+                monday.AddDays(4),
+                monday.AddDays(5),
+                monday.AddDays(6),
             };
         }
 
@@ -515,9 +515,8 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             _selectedMeal = meal;
-            bool pushPage = true;
             var newParameters = AddIngredientOrRecipe.GetParameters(
-                showRecipesTab: pushPage,
+                showRecipesTab: true,
                 onClose: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true),
                 onAddFood: EventCallback.Factory.Create<FoodViewItem>(this, SaveSearchToAdd),
                 onAddRecipe: EventCallback.Factory.Create<RecipeServingsAmountViewItem>(this, SaveSearchToAdd),
@@ -565,12 +564,12 @@ namespace ValtaVan.UILibrary.Components.LogFood
             var recipes = _selectedMeal!.Recipes.ToList();
 
             var existingSameRecipes = new List<RecipeServingsAmountViewItem>();
-            foreach (var ingredient in recipes)
+            foreach (var recipe in recipes)
             {
-                if (ingredient.Id == recipeToAdd.Id)
+                if (recipe.Id == recipeToAdd.Id)
                 {
-                    recipeToAdd.Servings += ingredient.Servings;
-                    existingSameRecipes.Add(ingredient);
+                    recipeToAdd.Servings += recipe.Servings;
+                    existingSameRecipes.Add(recipe);
                 }
             }
 
@@ -643,9 +642,9 @@ namespace ValtaVan.UILibrary.Components.LogFood
         private async Task GenerateNewGroceryListAsync(DateTime[] selectedDays)
         {
             var plansForGroceries = new List<PlanSelected>();
-            foreach (var s in selectedDays)
+            foreach (var day in selectedDays)
             {
-                var plan = await _foodLoggerService.GetDayLogInfo(s);
+                var plan = await _foodLoggerService.GetDayLogInfo(day);
                 plansForGroceries.Add(new PlanSelected
                 {
                     Amount = 1,
@@ -685,7 +684,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             var newParameters = ImportFromPlans.GetParameters(
-                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportData: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
+                onBack: EventCallback.Factory.Create(this, () => WebLayout.ShowNav = true), onImportFromProfile: EventCallback.Factory.Create<DayMealPlanViewItem>(this, ImportLogDataFromProfile));
 
             _pageStackService.PushPage<ImportFromPlans>(newParameters);
 
@@ -824,10 +823,10 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 return;
             }
             _mauiMessenger.ClickEffect();
-            var ing = meal.Ingredients.ToList();
-            var i = ing.First(i => i.UiId == id);
-            ing.Remove(i);
-            meal.Ingredients = ing;
+            var ingredients = meal.Ingredients.ToList();
+            var ingredient = ingredients.First(i => i.UiId == id);
+            ingredients.Remove(ingredient);
+            meal.Ingredients = ingredients;
             _nutrientLookup = _plan.NutrientLookUp;
             await _foodLoggerService.SaveDayLogInfo(_date, _plan);
         }
@@ -933,12 +932,12 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 var recipes = existingMeal.Recipes.ToList();
 
                 var existingSameRecipes = new List<RecipeServingsAmountViewItem>();
-                foreach (var ingredient in recipes)
+                foreach (var recipe in recipes)
                 {
-                    if (ingredient.Id == recipeToAdd.Id)
+                    if (recipe.Id == recipeToAdd.Id)
                     {
-                        recipeToAdd.Servings += ingredient.Servings;
-                        existingSameRecipes.Add(ingredient);
+                        recipeToAdd.Servings += recipe.Servings;
+                        existingSameRecipes.Add(recipe);
                     }
                 }
 
