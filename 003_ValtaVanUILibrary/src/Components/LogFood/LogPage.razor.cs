@@ -45,7 +45,6 @@ namespace ValtaVan.UILibrary.Components.LogFood
         [Inject] private IPageStackService _pageStackService { get; set; } = null!;
         [Inject] private IEventAggregator _eventAggregator { get; set; } = null!;
         [Inject] private IGroceryListPresenter _groceryListPresenter { get; set; } = null!;
-        [Inject] private IValtaVanService _valtavanService { get; set; } = null!;
 
         private bool _loading = true;
         private bool _profilePicOnDisplayFailedToLoad;
@@ -659,7 +658,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                     : $"Log: {selectedDays.Min().ToString("M/d/yy").Replace('-', '/')} - {selectedDays.Max().ToString("M/d/yy").Replace('-', '/')}";
 
             var groceryItems = await _groceryListPresenter.GenerateGroceryItems(plansForGroceries, null);
-            var currList = (await _valtavanService.GetOverviewGroceryLists())
+            var currList = (await _valtaVanService.GetOverviewGroceryLists())
                 .FirstOrDefault(g => g.Name == name);
 
             var groceryList = new ValtaVan.Models.GroceryList.GroceryList
@@ -668,7 +667,7 @@ namespace ValtaVan.UILibrary.Components.LogFood
                 Name = name,
                 Items = groceryItems
             };
-            await _valtavanService.CreateGroceryList(groceryList);
+            await _valtaVanService.CreateGroceryList(groceryList);
 
             var parameters = EditGroceryList.GetParameters(groceryList.Id);
             _pageStackService.NavigateToPageOnSpecifiedTab<EditGroceryList>(Services.TabType.Groceries, parameters);
