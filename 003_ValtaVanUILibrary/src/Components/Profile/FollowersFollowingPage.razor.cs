@@ -4,7 +4,6 @@ namespace ValtaVan.UILibrary.Components.Profile
     using Microsoft.AspNetCore.Components.Authorization;
     using Microsoft.AspNetCore.Components.Rendering;
     using Microsoft.AspNetCore.Components.Web;
-    using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
     using Microsoft.JSInterop;
 
     using Blazored.LocalStorage;
@@ -14,9 +13,7 @@ namespace ValtaVan.UILibrary.Components.Profile
     using ValtaVan.UILibrary.Services.Interfaces;
     using ValtaVan.Models.Extensions;
     using ValtaVan.UILibrary.Adapters;
-    using System.Diagnostics.SymbolStore;
     using ValtaVan.UILibrary.Components.UI;
-    using System.ComponentModel.Design;
 
     public partial class FollowersFollowingPage : ComponentBase
     {
