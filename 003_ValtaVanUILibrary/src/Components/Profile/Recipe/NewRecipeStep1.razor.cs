@@ -57,7 +57,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
                 content.OpenComponent<TextInput>(7);
                 content.AddAttribute(8, "Label", "Name *");
                 content.AddAttribute(9, "Placeholder", "e.g. Apple Pie");
-                content.AddAttribute(10, "Value", (object)_recipePublishInfo.RecipeName);
+                content.AddAttribute(10, "Value", _recipePublishInfo.RecipeName);
                 // Stores the typed name in the model. The box reads it back through Value on the
                 // next render.
                 content.AddAttribute(11, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _recipePublishInfo.RecipeName = value));
@@ -66,7 +66,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
 
                 content.OpenComponent<IntInput>(13);
                 content.AddAttribute(14, "Label", "Servings per recipe *");
-                content.AddAttribute(15, "Value", (object)_recipePublishInfo.RecipeServings);
+                content.AddAttribute(15, "Value", _recipePublishInfo.RecipeServings);
                 // Servings arrive as an int from IntInput. Whether the value is above zero is
                 // checked only on submit.
                 content.AddAttribute(16, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _recipePublishInfo.RecipeServings = value));
@@ -96,7 +96,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
                     // clicking the empty styled box or the name label toggles this checkbox. The
                     // ids must differ across all diets and categories for each label to hit its
                     // own box.
-                    content.AddAttribute(29, "id", (object)diet.Id);
+                    content.AddAttribute(29, "id", diet.Id);
                     content.AddAttribute(30, "checked", BindConverter.FormatValue(diet.IsChecked, culture: null));
                     content.AddAttribute(31, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => diet.IsChecked = value, diet.IsChecked, culture: null));
                     // Declares that the onchange binder updates "checked", so the rendered tick
@@ -108,14 +108,14 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
 
                     content.OpenElement(34, "label");
                     content.AddAttribute(35, "class", "checkbox-label");
-                    content.AddAttribute(36, "for", (object)diet.Id);
+                    content.AddAttribute(36, "for", diet.Id);
                     content.AddAttribute(37, "b-mh772xug87");
                     content.CloseElement();
                     content.AddMarkupContent(38, "\r\n                ");
 
                     content.OpenElement(39, "label");
                     content.AddAttribute(40, "class", "mycheckbox-label");
-                    content.AddAttribute(41, "for", (object)diet.Id);
+                    content.AddAttribute(41, "for", diet.Id);
                     content.AddAttribute(42, "b-mh772xug87");
                     content.AddContent(43, diet.Name);
                     content.OpenElement(44, "span");
@@ -147,7 +147,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
                     content.OpenElement(56, "input");
                     content.AddAttribute(57, "class", "mycheckbox");
                     content.AddAttribute(58, "type", "checkbox");
-                    content.AddAttribute(59, "id", (object)category.Id);
+                    content.AddAttribute(59, "id", category.Id);
                     content.AddAttribute(60, "checked", BindConverter.FormatValue(category.IsChecked, culture: null));
                     content.AddAttribute(61, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => category.IsChecked = value, category.IsChecked, culture: null));
                     content.SetUpdatesAttributeName("checked");
@@ -157,14 +157,14 @@ namespace ValtaVan.UILibrary.Components.Profile.Recipe
 
                     content.OpenElement(64, "label");
                     content.AddAttribute(65, "class", "checkbox-label");
-                    content.AddAttribute(66, "for", (object)category.Id);
+                    content.AddAttribute(66, "for", category.Id);
                     content.AddAttribute(67, "b-mh772xug87");
                     content.CloseElement();
                     content.AddMarkupContent(68, "\r\n                ");
 
                     content.OpenElement(69, "label");
                     content.AddAttribute(70, "class", "mycheckbox-label");
-                    content.AddAttribute(71, "for", (object)category.Id);
+                    content.AddAttribute(71, "for", category.Id);
                     content.AddAttribute(72, "b-mh772xug87");
                     content.AddContent(73, category.Name);
                     content.CloseElement();
