@@ -210,7 +210,7 @@ public class ProfilePage : ComponentBase
             builder.AddAttribute(55, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavToFollowers));
             builder.OpenElement(56, "div");
             builder.AddAttribute(57, "class", "info__stats-item-number");
-            builder.AddContent(58, _topLoading ? "--" : (object)_followerCount);
+            builder.AddContent(58, _topLoading ? "--" : _followerCount);
             builder.CloseElement();
             builder.AddMarkupContent(59, "<div class=\"info__stats-item-description\">Followers</div>");
             builder.CloseElement();
@@ -220,7 +220,7 @@ public class ProfilePage : ComponentBase
             builder.AddAttribute(62, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NavToFollowing));
             builder.OpenElement(63, "div");
             builder.AddAttribute(64, "class", "info__stats-item-number");
-            builder.AddContent(65, _topLoading ? "--" : (object)_followingCount);
+            builder.AddContent(65, _topLoading ? "--" : _followingCount);
             builder.CloseElement();
             builder.AddMarkupContent(66, "<div class=\"info__stats-item-description\">Following</div>");
             builder.CloseElement();
