@@ -594,18 +594,18 @@ public class ProfilePage : ComponentBase
 
     private async Task OnChange(DayMealPlanViewItem changedPlan)
     {
-        var createdRecipe = _dayPlans.Where(p => !p.IsFavorited).FirstOrDefault(cp => cp.Id == changedPlan.Id);
-        if (createdRecipe != null)
+        var createdPlan = _dayPlans.Where(p => !p.IsFavorited).FirstOrDefault(cp => cp.Id == changedPlan.Id);
+        if (createdPlan != null)
         {
-            var index = _dayPlans.IndexOf(createdRecipe);
+            var index = _dayPlans.IndexOf(createdPlan);
             _dayPlans[index] = changedPlan.ToOverviewItem();
             await RerenderTab("plans");
         }
 
-        var savedRecipe = _dayPlans.Where(p => p.IsFavorited).FirstOrDefault(cr => cr.Id == changedPlan.Id);
-        if (savedRecipe != null)
+        var savedPlan = _dayPlans.Where(p => p.IsFavorited).FirstOrDefault(cr => cr.Id == changedPlan.Id);
+        if (savedPlan != null)
         {
-            var index = _dayPlans.IndexOf(savedRecipe);
+            var index = _dayPlans.IndexOf(savedPlan);
             _dayPlans[index] = changedPlan.ToOverviewItem();
             await RerenderTab("savedplans");
         }
@@ -630,17 +630,17 @@ public class ProfilePage : ComponentBase
 
     private async Task OnDeletePlan(string id)
     {
-        var createdRecipe = _dayPlans.Where(p => !p.IsFavorited).FirstOrDefault(cp => cp.Id == id);
-        if (createdRecipe != null)
+        var createdPlan = _dayPlans.Where(p => !p.IsFavorited).FirstOrDefault(cp => cp.Id == id);
+        if (createdPlan != null)
         {
-            _dayPlans.Remove(createdRecipe);
+            _dayPlans.Remove(createdPlan);
             await RerenderTab("plans");
         }
 
-        var savedRecipe = _dayPlans.Where(p => p.IsFavorited).FirstOrDefault(cr => cr.Id == id);
-        if (savedRecipe != null)
+        var savedPlan = _dayPlans.Where(p => p.IsFavorited).FirstOrDefault(cr => cr.Id == id);
+        if (savedPlan != null)
         {
-            _dayPlans.Remove(savedRecipe);
+            _dayPlans.Remove(savedPlan);
             await RerenderTab("savedplans");
         }
     }
