@@ -30,7 +30,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
         /// The item being edited; OpenAsync must run before SubmitAsync, because saving writes to
         /// this field.
         /// </summary>
-        private MealViewItem _plan;
+        private MealViewItem _meal;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -88,10 +88,10 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
         /// Clears any error left from an earlier attempt and copies the name, so closing without
         /// saving leaves the item unchanged.
         /// </summary>
-        internal async Task OpenAsync(MealViewItem plan)
+        internal async Task OpenAsync(MealViewItem meal)
         {
-            _plan = plan;
-            _name = _plan.Name;
+            _meal = meal;
+            _name = _meal.Name;
             _errorMessage = null;
             _isVisable = true;
             await InvokeAsync(StateHasChanged);
@@ -111,7 +111,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 return;
             }
 
-            _plan.Name = _name;
+            _meal.Name = _name;
 
             // Renders with the new name before hiding the dialog; OnSave runs last, so the parent
             // sees the item already renamed and the dialog closed.
