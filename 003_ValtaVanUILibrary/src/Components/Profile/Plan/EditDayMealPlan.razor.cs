@@ -647,24 +647,24 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
 
             var food = new FoodViewItem(newFood);
             //checking if food is already in meal
-            var meals = _selectedMeal.Ingredients.ToList();
+            var foods = _selectedMeal.Ingredients.ToList();
             var foodUnits = new List<FoodViewItem>();
-            foreach (var meal in meals)
+            foreach (var oldFood in foods)
             {
-                if (meal.Id == food.Id)
+                if (oldFood.Id == food.Id)
                 {
-                    if (meal.UnitName == food.UnitName)
-                        food.UnitAmount += meal.UnitAmount;
-                    foodUnits.Add(meal);
+                    if (oldFood.UnitName == food.UnitName)
+                        food.UnitAmount += oldFood.UnitAmount;
+                    foodUnits.Add(oldFood);
                 }
             }
 
             foreach (var unit in foodUnits)
             {
-                meals.Remove(unit);
+                foods.Remove(unit);
             }
-            meals.Add(food);
-            _selectedMeal.Ingredients = meals;
+            foods.Add(food);
+            _selectedMeal.Ingredients = foods;
 
             _nutrientLookup = _dayMealPlan.NutrientLookUp;
             _isChanged = true;
@@ -679,22 +679,22 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
 
             var recipe = new RecipeServingsAmountViewItem(newRecipe);
             //checking if recipe is already in meal
-            var meals = _selectedMeal.Recipes.ToList();
+            var recipes = _selectedMeal.Recipes.ToList();
             var recipeUnits = new List<RecipeServingsAmountViewItem>();
-            foreach (var meal in meals)
+            foreach (var oldRecipe in recipes)
             {
-                if (meal.Id == recipe.Id)
+                if (oldRecipe.Id == recipe.Id)
                 {
-                    recipe.Servings += meal.Servings;
-                    recipeUnits.Add(meal);
+                    recipe.Servings += oldRecipe.Servings;
+                    recipeUnits.Add(oldRecipe);
                 }
             }
             foreach (var unit in recipeUnits)
             {
-                meals.Remove(unit);
+                recipes.Remove(unit);
             }
-            meals.Add(recipe);
-            _selectedMeal.Recipes = meals;
+            recipes.Add(recipe);
+            _selectedMeal.Recipes = recipes;
 
             _nutrientLookup = _dayMealPlan.NutrientLookUp;
             _isChanged = true;
