@@ -45,7 +45,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
         protected bool _isChanged;
         protected bool _loadingSave;
         protected MealViewItem _selectedMeal;
-        protected bool _showRecipeDeletedMessage;
+        protected bool _showPlanDeletedMessage;
 
 
         private string _originalMealTitle;
@@ -100,7 +100,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 builder.CloseComponent();
                 builder.CloseElement();
             }
-            else if (_showRecipeDeletedMessage)
+            else if (_showPlanDeletedMessage)
             {
                 builder.OpenElement(3, "div");
                 builder.AddAttribute(4, "style", "margin-top: 5rem;text-align: center; color: var(--main2-text);");
@@ -216,7 +216,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 builder.CloseElement();
             }
 
-            if (!_isReadOnlyMode && !_isChanged && !_showRecipeDeletedMessage)
+            if (!_isReadOnlyMode && !_isChanged && !_showPlanDeletedMessage)
             {
                 builder.OpenComponent<DropdownMenu>(19);
                 builder.AddAttribute(20, "DropdownStyle", "margin-right: 10px; margin-top: -5px; width: 150px;");
@@ -237,7 +237,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 }));
                 builder.CloseComponent();
             }
-            else if (_isReadOnlyMode && !_isChanged && !_showRecipeDeletedMessage)
+            else if (_isReadOnlyMode && !_isChanged && !_showPlanDeletedMessage)
             {
                 if (_loadingSave)
                 {
@@ -490,7 +490,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                         },
                 };
                 _dayMealPlan.Id = Id;
-                _showRecipeDeletedMessage = true;
+                _showPlanDeletedMessage = true;
             }
 
             _loadingPage = false;
