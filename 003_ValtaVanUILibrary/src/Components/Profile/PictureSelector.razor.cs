@@ -98,10 +98,8 @@ namespace ValtaVan.UILibrary.Components.Profile
         private async Task HandleFileInput(ChangeEventArgs e)
         {
             _isLoading = true;
-            var blob = await JSAdapter
+            _blob = await JSAdapter
                 .ResizeImageAsync(_jsRuntime, FileInputId ?? "fileInput", IsThumbnail);
-
-            _blob = blob;
 
             if (_blob == null)
             {

@@ -542,8 +542,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
             }
             else
             {
-                var plan = await _valtavanService.GetDayMealPlanAsync(Id);
-                _dayMealPlan = plan;
+                _dayMealPlan = await _valtavanService.GetDayMealPlanAsync(Id);
                 if (_dayMealPlan == null)
                 {
                     return;
