@@ -45,7 +45,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
         protected bool _isChanged;
         protected bool _loadingSave;
         protected MealViewItem _selectedMeal;
-        protected bool _showRecipeDeletedMessage;
+        protected bool _showPlanDeletedMessage;
 
 
         private string _originalMealTitle;
@@ -100,7 +100,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 builder.CloseComponent();
                 builder.CloseElement();
             }
-            else if (_showRecipeDeletedMessage)
+            else if (_showPlanDeletedMessage)
             {
                 builder.OpenElement(3, "div");
                 builder.AddAttribute(4, "style", "margin-top: 5rem;text-align: center; color: var(--main2-text);");
@@ -216,7 +216,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 builder.CloseElement();
             }
 
-            if (!_isReadOnlyMode && !_isChanged && !_showRecipeDeletedMessage)
+            if (!_isReadOnlyMode && !_isChanged && !_showPlanDeletedMessage)
             {
                 builder.OpenComponent<DropdownMenu>(19);
                 builder.AddAttribute(20, "DropdownStyle", "margin-right: 10px; margin-top: -5px; width: 150px;");
@@ -237,7 +237,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                 }));
                 builder.CloseComponent();
             }
-            else if (_isReadOnlyMode && !_isChanged && !_showRecipeDeletedMessage)
+            else if (_isReadOnlyMode && !_isChanged && !_showPlanDeletedMessage)
             {
                 if (_loadingSave)
                 {
@@ -490,7 +490,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
                         },
                 };
                 _dayMealPlan.Id = Id;
-                _showRecipeDeletedMessage = true;
+                _showPlanDeletedMessage = true;
             }
 
             _loadingPage = false;
@@ -542,8 +542,7 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
             }
             else
             {
-                var plan = await _valtavanService.GetDayMealPlanAsync(Id);
-                _dayMealPlan = plan;
+                _dayMealPlan = await _valtavanService.GetDayMealPlanAsync(Id);
                 if (_dayMealPlan == null)
                 {
                     return;
@@ -647,24 +646,24 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
 
             var food = new FoodViewItem(newFood);
             //checking if food is already in meal
-            var meals = _selectedMeal.Ingredients.ToList();
+            var foods = _selectedMeal.Ingredients.ToList();
             var foodUnits = new List<FoodViewItem>();
-            foreach (var meal in meals)
+            foreach (var oldFood in foods)
             {
-                if (meal.Id == food.Id)
+                if (oldFood.Id == food.Id)
                 {
-                    if (meal.UnitName == food.UnitName)
-                        food.UnitAmount += meal.UnitAmount;
-                    foodUnits.Add(meal);
+                    if (oldFood.UnitName == food.UnitName)
+                        food.UnitAmount += oldFood.UnitAmount;
+                    foodUnits.Add(oldFood);
                 }
             }
 
             foreach (var unit in foodUnits)
             {
-                meals.Remove(unit);
+                foods.Remove(unit);
             }
-            meals.Add(food);
-            _selectedMeal.Ingredients = meals;
+            foods.Add(food);
+            _selectedMeal.Ingredients = foods;
 
             _nutrientLookup = _dayMealPlan.NutrientLookUp;
             _isChanged = true;
@@ -679,22 +678,22 @@ namespace ValtaVan.UILibrary.Components.Profile.Plan
 
             var recipe = new RecipeServingsAmountViewItem(newRecipe);
             //checking if recipe is already in meal
-            var meals = _selectedMeal.Recipes.ToList();
+            var recipes = _selectedMeal.Recipes.ToList();
             var recipeUnits = new List<RecipeServingsAmountViewItem>();
-            foreach (var meal in meals)
+            foreach (var oldRecipe in recipes)
             {
-                if (meal.Id == recipe.Id)
+                if (oldRecipe.Id == recipe.Id)
                 {
-                    recipe.Servings += meal.Servings;
-                    recipeUnits.Add(meal);
+                    recipe.Servings += oldRecipe.Servings;
+                    recipeUnits.Add(oldRecipe);
                 }
             }
             foreach (var unit in recipeUnits)
             {
-                meals.Remove(unit);
+                recipes.Remove(unit);
             }
-            meals.Add(recipe);
-            _selectedMeal.Recipes = meals;
+            recipes.Add(recipe);
+            _selectedMeal.Recipes = recipes;
 
             _nutrientLookup = _dayMealPlan.NutrientLookUp;
             _isChanged = true;
