@@ -99,18 +99,18 @@ public class MobileValtaVanService : IValtaVanService
     /// <returns></returns>
     public async Task<string?> CreateFood(FoodViewItem food)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var foodRequest = new FoodRequest
         {
             FoodDetailItem = food.ToDatabaseModel(),
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         var result = await _httpClientHelper.PostAsync(foodRequest, "api/syncnewingredients");
 
         if(result == null)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, timestamp);
             await _syncDatabase.UpsertItemAsync<FoodDetailItem>(foodRequest.FoodDetailItem.Id, TimestampType.Foods, foodRequest.FoodDetailItem);
         }
 
@@ -119,17 +119,17 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task<string?> UpdateFood(FoodViewItem food)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var foodRequest = new FoodRequest
         {
             FoodDetailItem = food.ToDatabaseModel(),
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         var result = await _httpClientHelper.PostAsync(foodRequest, "api/syncingredients");
         if (result == null)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, timestamp);
             await _syncDatabase.UpsertItemAsync<FoodDetailItem>(foodRequest.FoodDetailItem.Id, TimestampType.Foods, foodRequest.FoodDetailItem);
         }
 
@@ -148,11 +148,11 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task DeleteIngredient(string foodId)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
-        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{diff}");
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncingredients/{foodId}/{timestamp}");
         if (response.IsSuccessStatusCode)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Foods, timestamp);
             await _syncDatabase.DeleteItemAsync(foodId);
         }
     }
@@ -163,7 +163,7 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task<string?> CreateRecipeAsync(RecipeHashItem recipe, DietType[] dietsSelected, FoodCategoryType[] categoriesSelected)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var recipeRequest = new RecipeRequest
         {
             Id = recipe.Id,
@@ -173,13 +173,13 @@ public class MobileValtaVanService : IValtaVanService
             Foods = recipe.Foods,
             DietTypes = dietsSelected,
             CategoryTypes = categoriesSelected,
-            Timestamp = diff,
+            Timestamp = timestamp,
         };
 
         var result = await _httpClientHelper.PostAsync(recipeRequest, "api/syncrecipes");
         if (result == null)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, timestamp);
             await _syncDatabase.UpsertItemAsync<RecipeHashItem>(recipe.Id, TimestampType.Recipes, recipe);
         }
 
@@ -189,7 +189,7 @@ public class MobileValtaVanService : IValtaVanService
     public async Task UpdateRecipeAsync(RecipeViewItem recipe)
     {
         var recipeDetail = recipe.ToDatabaseModel();
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var recipeRequest = new RecipeRequest
         {
             Id = recipeDetail.Id,
@@ -197,7 +197,7 @@ public class MobileValtaVanService : IValtaVanService
             Name = recipeDetail.Name,
             ServingsInRecipe = recipeDetail.ServingsInRecipe,
             Foods = recipeDetail.Foods,
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         await _httpClientHelper.PostAsync(recipeRequest, "api/syncupdaterecipes");
@@ -225,18 +225,18 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task SaveNewRecipeAsync(string id, string username)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var savedRequest = new SavedRecipeRequest
         {
             Id = id,
             Username = username,
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         var savedRecipe = await _httpClientHelper.PostAsync<SavedRecipeRequest, RecipeHashItem>(savedRequest, "api/syncsavedrecipes/new");
         if (savedRecipe != null)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, timestamp);
             await _syncDatabase.UpsertItemAsync<RecipeHashItem>(id, TimestampType.Recipes, savedRecipe);
         }
     }
@@ -276,8 +276,8 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task<IReadOnlyList<string>?> DeleteRecipeAsync(string id)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
-        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncrecipes/{id}/{diff}");
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncrecipes/{id}/{timestamp}");
         var jsonId = await response.Content.ReadAsStringAsync();
 
         var planNames = JsonConvert.DeserializeObject<IReadOnlyList<string>>(jsonId);
@@ -285,7 +285,7 @@ public class MobileValtaVanService : IValtaVanService
         if (planNames is null || planNames?.Count == 0)
         {
             await _syncDatabase.DeleteItemAsync(id);
-            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Recipes, timestamp);
         }
 
         return planNames;
@@ -294,8 +294,8 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task DeleteRecipeFromPlansAsync(string id)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
-        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncrecipes/{id}/plans/{diff}");
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncrecipes/{id}/plans/{timestamp}");
 
         _mauiMessenger.TimestampTask = _dataSyncService.Initialize();
     }
@@ -306,7 +306,7 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task<string?> CreateDayMealPlan(DayMealPlanViewItem dayMealPlan)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var planDetail = dayMealPlan.ToDatabaseModel();
         var request = new PlanRequest
         {
@@ -314,13 +314,13 @@ public class MobileValtaVanService : IValtaVanService
             Name = planDetail.Name,
             Meals = planDetail.Meals,
             PublishDate = planDetail.PublishDate,
-            Timestamp = diff,
+            Timestamp = timestamp,
         };
 
         var result = await _httpClientHelper.PostAsync(request, "api/syncplans");
         if (result == null)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, timestamp);
             await _syncDatabase.UpsertItemAsync<PlanHashItem>(dayMealPlan.Id, TimestampType.Templates, dayMealPlan.ToHashModel());
         }
 
@@ -329,12 +329,12 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task FavoriteDayMealPlanAsync(string id, string username)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var request = new SavedPlanRequest
         {
             Id = id,
             Username = username,
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         // This is stored globally in the Plan table as well, so it will be downloaded during the normal data initialization.
@@ -345,17 +345,17 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task UpdateFavoritedDayMealPlanAsync(DayMealPlanViewItem request)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var planDetail = request.ToDatabaseModel();
         var updateRequest = new SavedPlanUpdate
         {
             Id = planDetail.Id,
             Meals = planDetail.Meals,
-            Timestamp = diff
+            Timestamp = timestamp
         };
 
         await _httpClientHelper.PostAsync(updateRequest, "api/syncsavedplansupdate");
-        await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
+        await _localTimestampService.SetTimestampAsync(TimestampType.Templates, timestamp);
         await _syncDatabase.UpsertItemAsync(request.Id, TimestampType.Templates, request.ToHashModel());
     }
 
@@ -396,11 +396,11 @@ public class MobileValtaVanService : IValtaVanService
 
     public async Task DeleteDayMealPlan(string id)
     {
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
-        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{diff}");
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
+        var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncplans/{id}/{timestamp}");
         if (response.IsSuccessStatusCode)
         {
-            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, diff);
+            await _localTimestampService.SetTimestampAsync(TimestampType.Templates, timestamp);
             await _syncDatabase.DeleteItemAsync(id);
         }
     }
@@ -419,11 +419,11 @@ public class MobileValtaVanService : IValtaVanService
     {
         await SaveLogGoalsToLocalAsync(logGoals);
         
-        var diff = DateTime.UtcNow.ToUnixTimestamp();
-        await _localTimestampService.SetTimestampAsync(TimestampType.LogGoals, diff);
+        var timestamp = DateTime.UtcNow.ToUnixTimestamp();
+        await _localTimestampService.SetTimestampAsync(TimestampType.LogGoals, timestamp);
         var request = new LogGoalsRequest
         {
-            Timestamp = diff,
+            Timestamp = timestamp,
             LookUp = logGoals.LookUp 
         };
         await _httpClientHelper.PostAsync(request, "api/syncloggoals");
