@@ -278,9 +278,9 @@ public class MobileValtaVanService : IValtaVanService
     {
         var timestamp = DateTime.UtcNow.ToUnixTimestamp();
         var response = await _httpClientHelper.HttpClient.DeleteAsync($"api/syncrecipes/{id}/{timestamp}");
-        var jsonId = await response.Content.ReadAsStringAsync();
+        var planNamesJson = await response.Content.ReadAsStringAsync();
 
-        var planNames = JsonConvert.DeserializeObject<IReadOnlyList<string>>(jsonId);
+        var planNames = JsonConvert.DeserializeObject<IReadOnlyList<string>>(planNamesJson);
 
         if (planNames is null || planNames?.Count == 0)
         {
