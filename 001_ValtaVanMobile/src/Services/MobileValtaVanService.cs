@@ -270,8 +270,8 @@ public class MobileValtaVanService : IValtaVanService
         var timestampAndVersion = await _mauiMessenger.TimestampTask;
         await _dataSyncService.InitializeRecipes(timestampAndVersion);
 
-        var recipes = await _syncDatabase.GetItemAsync<RecipeHashItem>(id);
-        return recipes is not null ? RecipeViewItem.Create(recipes.ToDetailItem()) : null;
+        var recipe = await _syncDatabase.GetItemAsync<RecipeHashItem>(id);
+        return recipe is not null ? RecipeViewItem.Create(recipe.ToDetailItem()) : null;
     }
 
     public async Task<IReadOnlyList<string>?> DeleteRecipeAsync(string id)
