@@ -212,14 +212,14 @@ public class DataSyncService : IDataSyncService
 
 	private async Task<TimestampAndVersion?> StartUpInitializationTasks()
 	{
-		var signInDetailsMobile = await _authService.IsSignedInAsync();
+		var isSignedIn = await _authService.IsSignedInAsync();
 
-		if (!signInDetailsMobile)
+		if (!isSignedIn)
 		{
 			return null;
 		}
 
-		var remoteTimestamps = signInDetailsMobile ? await _httpClientHelper.GetAsync<TimestampAndVersion>("api/versionandtimestamps") : null;
+		var remoteTimestamps = isSignedIn ? await _httpClientHelper.GetAsync<TimestampAndVersion>("api/versionandtimestamps") : null;
 
 		return remoteTimestamps;
 	}
