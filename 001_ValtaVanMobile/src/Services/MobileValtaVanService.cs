@@ -478,9 +478,7 @@ public class MobileValtaVanService : IValtaVanService
             return null;
         }
 
-        var vm = DayMealPlanViewItem.Create(response);
-            
-        return vm;
+        return DayMealPlanViewItem.Create(response);
     }
 
     public async Task CreateLogPlan(long timestamp, DayMealPlanViewItem dayMealPlan)

@@ -82,11 +82,9 @@ public class LogsDatabase
             MealsJson = JsonConvert.SerializeObject(logItem.Meals.Select(m => m.ToDatabaseModel()))
         };
 
-        var result = dbLog == null
+        return dbLog == null
             ? await database.InsertAsync(newItem)
             : await database.UpdateAsync(newItem);
-
-        return result;
     }
 
     public async Task UpsertItemsAsync(IReadOnlyList<PlanDetailItem> newItems)

@@ -85,11 +85,9 @@ public class PendingSyncDatabase
         var cacheItem = await database.Table<PendingSyncItem>().Where(c => c.Timestamp == newCache.Timestamp)
             .FirstOrDefaultAsync();
 
-        var result = cacheItem == null
+        return cacheItem == null
             ? await database.InsertAsync(newCache)
             : await database.UpdateAsync(newCache);
-
-        return result;
     }
 
     public async Task<int> DeleteItemAsync(long timestamp)
