@@ -13,13 +13,13 @@ namespace ValtaVan.Mobile.Services
         private readonly IDaySelectionService _daySelectionService;
         private readonly IValtaVanService _valtaVanService;
         private readonly LocalDatabase.FoodLogs.LogsDatabase _localDatabase;
-        private readonly PendingSyncDatabase _syncDatabase;
+        private readonly PendingSyncDatabase _pendingSyncDatabase;
         private readonly ILocalTimestampService _localTimestampService;
-        public MobileFoodLoggerService(IDaySelectionService daySelectionService, IValtaVanService valtaVanService, LocalDatabase.FoodLogs.LogsDatabase localDatabase, PendingSyncDatabase syncDatabase, ILocalTimestampService localTimestampService)
+        public MobileFoodLoggerService(IDaySelectionService daySelectionService, IValtaVanService valtaVanService, LocalDatabase.FoodLogs.LogsDatabase localDatabase, PendingSyncDatabase pendingSyncDatabase, ILocalTimestampService localTimestampService)
         {
             _daySelectionService = daySelectionService;
             _valtaVanService = valtaVanService;
-            _syncDatabase = syncDatabase;
+            _pendingSyncDatabase = pendingSyncDatabase;
             _localDatabase = localDatabase;
             _localTimestampService = localTimestampService;
         }
@@ -168,7 +168,7 @@ namespace ValtaVan.Mobile.Services
                 Timestamp = newLocalTimestamp,
                 Value = JsonConvert.SerializeObject(dayLogInfo)
             };
-            await _syncDatabase.UpsertItemAsync(pendingSyncItem);
+            await _pendingSyncDatabase.UpsertItemAsync(pendingSyncItem);
 
             await StartDatabaseSyncAsync();
         }
@@ -190,13 +190,13 @@ namespace ValtaVan.Mobile.Services
             {
                 while (true)
                 {
-                    var syncItem = await _syncDatabase.CleanAndGetNextSyncItemAsync();
+                    var syncItem = await _pendingSyncDatabase.CleanAndGetNextSyncItemAsync();
                     if (syncItem == null)
                     {
                         return;
                     }
                     await _valtaVanService.CreateLogPlan(syncItem.Value.Item1, syncItem.Value.Item2);
-                    await _syncDatabase.DeleteItemAsync(syncItem.Value.Item1);
+                    await _pendingSyncDatabase.DeleteItemAsync(syncItem.Value.Item1);
                 }
             }
             catch (Exception ex)
