@@ -82,10 +82,10 @@ public class PendingSyncDatabase
     public async Task<int> UpsertItemAsync(PendingSyncItem newCache)
     {
         var database = await Init();
-        var cacheItem = await database.Table<PendingSyncItem>().Where(c => c.Timestamp == newCache.Timestamp)
+        var existingItem = await database.Table<PendingSyncItem>().Where(c => c.Timestamp == newCache.Timestamp)
             .FirstOrDefaultAsync();
 
-        return cacheItem == null
+        return existingItem == null
             ? await database.InsertAsync(newCache)
             : await database.UpdateAsync(newCache);
     }
