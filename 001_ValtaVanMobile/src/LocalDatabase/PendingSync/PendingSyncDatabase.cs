@@ -82,14 +82,12 @@ public class PendingSyncDatabase
     public async Task<int> UpsertItemAsync(PendingSyncItem newCache)
     {
         var database = await Init();
-        var cacheItem = await database.Table<PendingSyncItem>().Where(c => c.Timestamp == newCache.Timestamp)
+        var existingItem = await database.Table<PendingSyncItem>().Where(c => c.Timestamp == newCache.Timestamp)
             .FirstOrDefaultAsync();
 
-        var result = cacheItem == null
+        return existingItem == null
             ? await database.InsertAsync(newCache)
             : await database.UpdateAsync(newCache);
-
-        return result;
     }
 
     public async Task<int> DeleteItemAsync(long timestamp)
