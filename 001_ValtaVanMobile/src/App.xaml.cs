@@ -28,7 +28,6 @@ namespace ValtaVan.Mobile
         private readonly IEventAggregator _eventAggregator;
         private readonly IValtaVanService _valtavanService;
         private readonly IStateService _stateService;
-        private readonly IDaySelectionService _daySelectionService;
         private readonly IPageStackService _pageStackService;
 
         public App(
@@ -43,7 +42,6 @@ namespace ValtaVan.Mobile
             IEventAggregator eventAggregator,
             IValtaVanService valtavanService,
             IStateService stateService,
-            IDaySelectionService daySelectionService,
             IPageStackService pageStackService)
         {
             InitializeComponent();
@@ -62,7 +60,6 @@ namespace ValtaVan.Mobile
             _eventAggregator = eventAggregator;
             _valtavanService = valtavanService;
             _stateService = stateService;
-            _daySelectionService = daySelectionService;
             _pageStackService = pageStackService;
 
             _mauiMessenger = mauiMessenger;
