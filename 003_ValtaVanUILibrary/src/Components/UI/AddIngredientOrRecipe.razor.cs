@@ -704,18 +704,17 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
             { nameof(AllowRecipeButtons), allowRecipeButtons }
         };
 
-        // Double negation: the branch runs when onClose holds a value.
-        if (onClose is null is not true)
+        if (onClose is not null)
         {
             parameters.Add(nameof(OnClose), onClose);
         }
 
-        if (onAddFood is null is not true)
+        if (onAddFood is not null)
         {
             parameters.Add(nameof(OnAddFood), onAddFood);
         }
 
-        if (onAddRecipe is null is not true)
+        if (onAddRecipe is not null)
         {
             parameters.Add(nameof(OnAddRecipe), onAddRecipe);
         }
@@ -784,7 +783,7 @@ public class AddIngredientOrRecipe : ComponentBase, IDisposable
         // trimmed, lowercased DisplayText contains the trimmed, lowercased search text: " Oat "
         // matches "Rolled Oats".
         myFoodSearchResults = string.IsNullOrWhiteSpace(searchText) ?
-            _myIngredients.OrderByDescending(f => f.Created).ToArray().ToArray() :
+            _myIngredients.OrderByDescending(f => f.Created).ToArray() :
             _myIngredients.Where(i => i.DisplayText.ToLower().Trim().Contains(searchText?.Trim().ToLower() ?? "")).OrderByDescending(f => f.Created).ToArray();
     }
 
